@@ -1,0 +1,84 @@
+/*
+ * Rewrites a loaded method's instructions so that one string read from serialized data is passed
+ * to a translation method before the original code uses it. TranslationScope is a two-table lookup
+ * that ignores case: the entry's own table is checked first, then a shared fallback table.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Reflection.Emit;
+using BepInEx;
+using GameNetcodeStuff;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using HarmonyLib;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.UI;
+
+namespace IXRARO
+{
+    public sealed partial class ScrapDisplayPlugin : BaseUnityPlugin
+    {
+        /// <summary>
+        /// Passes every instruction through unchanged. After a ldstr of "Label" it arms a flag, and
+        /// right after the next instruction whose operand is a method named ReadMemberString it
+        /// inserts a call to TranslateCctvObjectiveLabel. That call then acts on the value
+        /// ReadMemberString left on the stack. The flag is then cleared, so each "Label" load wraps
+        /// at most one later read.
+        /// </summary>
+        private static IEnumerable<CodeInstruction> CctvObjectiveLabels(IEnumerable<CodeInstruction> instructions)
+        {
+            MethodInfo translate = AccessTools.Method(typeof(ScrapDisplayPlugin), nameof(TranslateCctvObjectiveLabel));
+            bool labelNext = false;
+
+            foreach (CodeInstruction instruction in instructions)
+            {
+                // Yielding the original first is what places the inserted call after
+                // ReadMemberString rather than before it.
+                yield return instruction;
+
+                if (instruction.opcode == OpCodes.Ldstr && Equals(instruction.operand, "Label"))
+                    labelNext = true;
+
+                // Both call and callvirt match, since only the operand's type and name are
+                // checked.
+                if (labelNext && instruction.operand is MethodInfo called &&
+                    called.Name == "ReadMemberString")
+                {
+                    yield return new CodeInstruction(OpCodes.Call, translate);
+                    labelNext = false;
+                }
+            }
+        }
+    }
+
+    sealed class TranslationScope
+    {
+        private readonly Dictionary<string, string> labels;
+        private readonly Dictionary<string, string> fallback;
+
+        internal TranslationScope(IDictionary<string, string> own, IDictionary<string, string> shared)
+        {
+            // Both tables are copied with a case-insensitive comparer, so two source keys that
+            // differ only in case make the constructor throw.
+            labels = new Dictionary<string, string>(own, StringComparer.OrdinalIgnoreCase);
+            fallback = new Dictionary<string, string>(shared, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Null or whitespace text is returned as given. The own table is matched on the raw text,
+        /// the shared table on the trimmed text: " Door " misses an own key "door" but finds a
+        /// shared "door".
+        /// </summary>
+        internal string Translate(string text)
+        {
+            string translated;
+            if (string.IsNullOrWhiteSpace(text)) return text;
+            if (labels.TryGetValue(text, out translated)) return translated;
+            return fallback.TryGetValue(text.Trim(), out translated) ? translated : text;
+        }
+    }
+}
