@@ -55,30 +55,4 @@ namespace IXRARO
         }
     }
 
-    sealed class TranslationScope
-    {
-        private readonly Dictionary<string, string> labels;
-        private readonly Dictionary<string, string> fallback;
-
-        internal TranslationScope(IDictionary<string, string> own, IDictionary<string, string> shared)
-        {
-            // Both tables are copied with a case-insensitive comparer, so two source keys that
-            // differ only in case make the constructor throw.
-            labels = new Dictionary<string, string>(own, StringComparer.OrdinalIgnoreCase);
-            fallback = new Dictionary<string, string>(shared, StringComparer.OrdinalIgnoreCase);
-        }
-
-        /// <summary>
-        /// Null or whitespace text is returned as given. The own table is matched on the raw text,
-        /// the shared table on the trimmed text: " Door " misses an own key "door" but finds a
-        /// shared "door".
-        /// </summary>
-        internal string Translate(string text)
-        {
-            string translated;
-            if (string.IsNullOrWhiteSpace(text)) return text;
-            if (labels.TryGetValue(text, out translated)) return translated;
-            return fallback.TryGetValue(text.Trim(), out translated) ? translated : text;
-        }
-    }
 }
