@@ -1,0 +1,168 @@
+/*
+ * Stand-in for LCKP, the localization core this plug-in extends: the callback slots its own game
+ * hooks call, its shared tables and settings, and its registration and translate calls. The
+ * registration calls store what is given; the translate calls look text up in the tables and
+ * return it unchanged when nothing matches.
+ */
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using BepInEx.Configuration;
+using HarmonyLib;
+
+namespace LCKP
+{
+    public static class LocalizationApi
+    {
+        public static Func<string, string> Input;
+        public static Func<InteractTrigger, string, string> Cursor;
+        public static Func<string, string> Gameplay;
+        public static Func<string, bool, string> ScanDetail;
+        public static Func<string, string> ScanEntity;
+        public static Func<ScanNodeProperties, bool, string> ScanNodeText;
+        public static Func<string, TerminalNode, string, string> TerminalPage;
+        public static Func<string, string> TerminalPost;
+        public static Func<string, TerminalNode, string> MoonInfo;
+        public static Action<HUDManager, string> Landing;
+
+        public static bool FormatterInputPatched;
+        public static bool FormatterScrollPatched;
+
+        public static readonly List<Assembly> Extensions = new List<Assembly>();
+        public static int ExtensionsBegun;
+
+        public static Dictionary<string, string> Names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> Scans = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> StoreNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> MoonDescriptions = new Dictionary<string, string>();
+        public static Dictionary<string, string> MoonInfoDescriptions = new Dictionary<string, string>();
+        public static Dictionary<string, string> terminalMoonNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> VanillaGameplayLabels = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> StoreHeadings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> WeatherLabels = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> TerminalCommands = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> DeathReasons = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> ReportLabels = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> StatusText = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static Dictionary<string, string> TerminalUtilsOptions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        // Lore nodes by asset name: the English node and the name it was registered under.
+        public static Dictionary<string, TerminalNode> LoreNodes = new Dictionary<string, TerminalNode>(StringComparer.OrdinalIgnoreCase);
+
+        public static ConfigEntry<bool> translateMoonNames = new ConfigEntry<bool> { Value = true };
+        public static ConfigEntry<bool> translateTerminalCommands = new ConfigEntry<bool> { Value = true };
+
+        public static Regex ProductKey = new Regex(@"^\*\s*(?<name>.+?)\s*//");
+        public static Regex StoreLine = new Regex(@"^(?<indent>\s*\*\s*)(?<name>.+?)(?<rest>\s+//.*)$", RegexOptions.Multiline);
+        public static Regex MonitorMoonHeading = new Regex(@"^(?<prefix>.*?:\s*)(?<moon>.+)$");
+
+        public static void BeginExtension() { ExtensionsBegun++; }
+        public static void RegisterExtensionData(Assembly assembly) { Extensions.Add(assembly); }
+
+        public static void RegisterProducts(Dictionary<string, string> products)
+        {
+            foreach (KeyValuePair<string, string> pair in products) Names[pair.Key] = StoreNames[pair.Key] = pair.Value;
+        }
+
+        public static void RegisterScans(Dictionary<string, string> scans)
+        {
+            foreach (KeyValuePair<string, string> pair in scans) Scans[pair.Key] = pair.Value;
+        }
+
+        public static void RegisterLoreNode(TerminalNode node, string name)
+        {
+            if (node != null && name != null) LoreNodes[name] = node;
+        }
+
+        // Returns the English asset name and the node's text for a lore entry found by asset name
+        // or, failing that, by its title.
+        public static string[] FindLore(string asset, string title)
+        {
+            if (asset != null && LoreNodes.TryGetValue(asset, out TerminalNode node)) return new[] { asset, node.displayText };
+            foreach (KeyValuePair<string, TerminalNode> pair in LoreNodes)
+                if (title != null && string.Equals(pair.Value.creatureName, title, StringComparison.OrdinalIgnoreCase))
+                    return new[] { pair.Key, pair.Value.displayText };
+            return null;
+        }
+
+        static string Look(Dictionary<string, string> table, string text)
+        {
+            return text != null && table.TryGetValue(text.Trim(), out string found) ? found : text;
+        }
+
+        public static string TranslateHud(string value) { return Look(VanillaGameplayLabels, value); }
+        public static string TranslatedName(Item item) { return item == null ? null : Look(Names, item.itemName); }
+        public static string ItemName(Item item) { return item == null ? null : item.itemName; }
+        public static string ScanName(ScanNodeProperties node) { return node == null ? null : Look(Scans, Look(Names, node.headerText)); }
+        public static string TranslateProductLabel(string label) { return Look(Names, label); }
+        public static string TranslateVanillaGameplayText(string text) { return Look(VanillaGameplayLabels, text); }
+        public static string TranslateGameplayReport(string text) { return Look(ReportLabels, text); }
+        public static string TranslateDeathReason(string reason) { return Look(DeathReasons, reason); }
+        public static string TranslateGameplayRankName(string name) { return Look(ReportLabels, name); }
+        public static string GetMoonName(string planetName) { return Look(terminalMoonNames, planetName); }
+        public static string GetMoonDescription(SelectableLevel level) { return level == null ? null : Look(MoonDescriptions, level.PlanetName); }
+
+        public static string BilingualMoonName(string displayedName, string planetName)
+        {
+            string korean = GetMoonName(planetName);
+            return korean == planetName ? displayedName : korean + " (" + displayedName + ")";
+        }
+
+        public static string TranslateMonitorMoonName(string text, string planetName)
+        {
+            return text == null || planetName == null ? text : text.Replace(planetName, GetMoonName(planetName));
+        }
+
+        public static string TranslateBaconText(string text) { return Look(VanillaGameplayLabels, text); }
+        public static string TranslateWeatherLine(string text) { return Look(WeatherLabels, text); }
+        public static string TranslateQuotaText(string value) { return Look(VanillaGameplayLabels, value); }
+
+        public static void TranslateLandingRisk(HUDManager hud)
+        {
+            if (hud != null && hud.planetInfoHeaderText != null) hud.planetInfoHeaderText.text = TranslateHud(hud.planetInfoHeaderText.text);
+        }
+
+        public static string TranslateMoonInfo(string text, SelectableLevel level)
+        {
+            return level != null && MoonInfoDescriptions.TryGetValue(level.PlanetName ?? "", out string translated) ? translated : text;
+        }
+
+        public static string ReplaceMoonDescription(string text, string original, string translated)
+        {
+            return text == null || string.IsNullOrEmpty(original) ? text : text.Replace(original, translated);
+        }
+
+        public static string TranslateMoonLabel(string text) { return Look(terminalMoonNames, text); }
+        public static string MoonNounLabel(string english) { return Look(terminalMoonNames, english); }
+        public static string TranslateTerminalInput(string input, Terminal terminal) { return Look(TerminalCommands, input); }
+        public static string TranslateCommandLabels(string text) { return Look(TerminalCommands, text); }
+        public static string TerminalCommandLabel(string command) { return Look(TerminalCommands, command); }
+        public static string TranslateTerminalResponses(string text) { return Look(StatusText, text); }
+
+        public static string LocalizeTerminalPageCore(string text, TerminalNode node, string formatter)
+        {
+            return TranslateTerminalResponses(text);
+        }
+
+        public static string TranslateFormatterDetail(string detail) { return Look(TerminalUtilsOptions, detail); }
+        public static string TranslateFormatterWeather(string cell) { return Look(WeatherLabels, cell); }
+        public static string TranslateFormatterProducts(string text) { return Look(StoreNames, text); }
+        public static string TranslateTerminalValues(string text) { return Look(StatusText, text); }
+
+        public static void AppendTerminalCell(StringBuilder output, string cell, int start, int end)
+        {
+            output.Append(cell, start, end - start);
+        }
+
+        public static IEnumerable<CodeInstruction> FormatterLayoutTranspiler(IEnumerable<CodeInstruction> instructions, MethodBase original)
+        {
+            return instructions;
+        }
+
+        public static IEnumerable<CodeInstruction> StatusTextTranspiler(IEnumerable<CodeInstruction> instructions)
+        {
+            return instructions;
+        }
+    }
+}
