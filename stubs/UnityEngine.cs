@@ -54,7 +54,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            return gameObject == null ? default : gameObject.GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            return gameObject == null ? default : gameObject.GetComponentInChildren<T>(includeInactive);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
