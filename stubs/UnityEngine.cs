@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -21,9 +22,21 @@ namespace UnityEngine
 
         public int GetInstanceID() { return id; }
 
+        // As in Unity, destroying a game object destroys its components, and each gets OnDestroy.
         public static void Destroy(Object obj)
         {
+            if (obj is GameObject owner)
+                foreach (Component component in owner.components.ToArray()) Destroy(component);
+            if (obj is Component part && part.gameObject != null) part.gameObject.components.Remove(part);
+            obj?.SendMessage("OnDestroy");
             lock (Live) Live.Remove(obj);
+        }
+
+        // Calls the engine message (Awake, OnDestroy) that the object's class declares, if any.
+        internal void SendMessage(string message)
+        {
+            GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                null, Type.EmptyTypes, null)?.Invoke(this, null);
         }
 
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
@@ -80,7 +93,7 @@ namespace UnityEngine
 
     public sealed class GameObject : Object
     {
-        readonly List<Component> components = new List<Component>();
+        internal readonly List<Component> components = new List<Component>();
 
         public GameObject() : this(null) { }
 
@@ -103,6 +116,17 @@ namespace UnityEngine
         {
             component.gameObject = this;
             components.Add(component);
+        }
+
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+
+        // As in Unity, the new component is attached and its Awake runs at once.
+        public Component AddComponent(Type type)
+        {
+            Component component = (Component)Activator.CreateInstance(type, true);
+            Attach(component);
+            component.SendMessage("Awake");
+            return component;
         }
 
         public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
@@ -290,6 +314,12 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
+
+        // The host loads a scene by name: its objects are those whose scene has that name.
+        public static void LoadScene(string sceneName)
+        {
+            sceneLoaded?.Invoke(new Scene(sceneName), LoadSceneMode.Single);
+        }
     }
 }
 
