@@ -1,0 +1,44 @@
+/*
+ * Starts the plug-in once for the whole test run, the way the loader (and examples/Host) does:
+ * its entry goes into Chainloader.PluginInfos and a GameObject gets the component, so Awake runs.
+ * Harmony patches last for the process, so every test shares this one start and none run in
+ * parallel.
+ */
+using System;
+using System.IO;
+using BepInEx;
+using BepInEx.Bootstrap;
+using IXRARO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace IXRARO.Tests
+{
+    public sealed class PluginFixture
+    {
+        public PluginFixture()
+        {
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                PluginInfo info = new PluginInfo();
+                Chainloader.PluginInfos["dravatia.ixraro"] = info;
+                info.Instance = Plugin = new GameObject("BepInEx_Manager").AddComponent<ScrapDisplayPlugin>();
+            }
+            finally { Console.SetOut(console); }
+            StartLog = log.ToString();
+        }
+
+        public ScrapDisplayPlugin Plugin { get; }
+
+        // What the plug-in logged while Awake ran.
+        public string StartLog { get; }
+    }
+
+    [CollectionDefinition("Plugin")]
+    public sealed class PluginCollection : ICollectionFixture<PluginFixture> { }
+}
