@@ -1,5 +1,5 @@
 /*
- * Example host: does the mod loader's part. It lists the plug-ins present in Chainloader.PluginInfos,
+ * Example host: does the mod loader's part. It puts the plug-ins present into Chainloader.PluginInfos,
  * creates a GameObject and adds ScrapDisplayPlugin, so Unity's Awake runs; then it prints what LCKP
  * answers for the names the plug-in registered.
  */
