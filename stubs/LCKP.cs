@@ -49,6 +49,8 @@ namespace LCKP
         public static Dictionary<string, string> TerminalUtilsOptions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         // Lore nodes by asset name: the English node and the name it was registered under.
         public static Dictionary<string, TerminalNode> LoreNodes = new Dictionary<string, TerminalNode>(StringComparer.OrdinalIgnoreCase);
+        // LCKP's Korean lore entries by asset name: title and text.
+        public static Dictionary<string, string[]> Lore = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
 
         public static ConfigEntry<bool> translateMoonNames = new ConfigEntry<bool> { Value = true };
         public static ConfigEntry<bool> translateTerminalCommands = new ConfigEntry<bool> { Value = true };
@@ -75,15 +77,14 @@ namespace LCKP
             if (node != null && name != null) LoreNodes[name] = node;
         }
 
-        // Returns the English asset name and the node's text for a lore entry found by asset name
-        // or, failing that, by its title.
+        // Returns the Korean title and text of the lore entry found by asset name or, failing that,
+        // by the English title of a registered node.
         public static string[] FindLore(string asset, string title)
         {
-            if (asset != null && LoreNodes.TryGetValue(asset, out TerminalNode node)) return new[] { asset, node.displayText };
-            foreach (KeyValuePair<string, TerminalNode> pair in LoreNodes)
-                if (title != null && string.Equals(pair.Value.creatureName, title, StringComparison.OrdinalIgnoreCase))
-                    return new[] { pair.Key, pair.Value.displayText };
-            return null;
+            if (asset == null && title != null)
+                foreach (KeyValuePair<string, TerminalNode> pair in LoreNodes)
+                    if (string.Equals(pair.Value.creatureName, title, StringComparison.OrdinalIgnoreCase)) asset = pair.Key;
+            return asset != null && Lore.TryGetValue(asset, out string[] entry) ? entry : null;
         }
 
         static string Look(Dictionary<string, string> table, string text)
@@ -100,18 +101,19 @@ namespace LCKP
         public static string TranslateGameplayReport(string text) { return Look(ReportLabels, text); }
         public static string TranslateDeathReason(string reason) { return Look(DeathReasons, reason); }
         public static string TranslateGameplayRankName(string name) { return Look(ReportLabels, name); }
-        public static string GetMoonName(string planetName) { return Look(terminalMoonNames, planetName); }
+        // The moon's English name without the planet number: "47 Gratar" gives "Gratar".
+        public static string GetMoonName(string planetName) { return planetName == null ? null : Regex.Replace(planetName, @"^\d+\s*", ""); }
         public static string GetMoonDescription(SelectableLevel level) { return level == null ? null : Look(MoonDescriptions, level.PlanetName); }
 
         public static string BilingualMoonName(string displayedName, string planetName)
         {
-            string korean = GetMoonName(planetName);
+            string korean = Look(terminalMoonNames, planetName);
             return korean == planetName ? displayedName : korean + " (" + displayedName + ")";
         }
 
         public static string TranslateMonitorMoonName(string text, string planetName)
         {
-            return text == null || planetName == null ? text : text.Replace(planetName, GetMoonName(planetName));
+            return text == null || planetName == null ? text : text.Replace(planetName, Look(terminalMoonNames, planetName));
         }
 
         public static string TranslateBaconText(string text) { return Look(VanillaGameplayLabels, text); }

@@ -18,7 +18,7 @@ namespace UnityEngine
 
         public Object() { lock (Live) Live.Add(this); }
 
-        public string name { get; set; }
+        public virtual string name { get; set; }
 
         public int GetInstanceID() { return id; }
 
@@ -50,6 +50,13 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject == null ? null : gameObject.transform; } }
+
+        // As in Unity, a component goes by its game object's name.
+        public override string name
+        {
+            get { return gameObject == null ? base.name : gameObject.name; }
+            set { if (gameObject == null) base.name = value; else gameObject.name = value; }
+        }
 
         public T GetComponent<T>() { return gameObject == null ? default : gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return gameObject == null ? null : gameObject.GetComponent(type); }

@@ -1,14 +1,19 @@
 /*
  * Example host: does the mod loader's part. It puts the plug-ins present into Chainloader.PluginInfos,
  * creates a GameObject and adds ScrapDisplayPlugin, so Unity's Awake runs; then it prints what LCKP
- * answers for the names the plug-in registered.
+ * answers for the names the plug-in registered, and calls each job's target with English text.
  */
 using System;
 using BepInEx;
 using BepInEx.Bootstrap;
+using GeneralImprovements.Items;
 using IXRARO;
 using LCKP;
+using LethalLevelLoader;
+using ShipWindows.ShutterSwitch;
+using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 public static class Program
 {
@@ -22,5 +27,97 @@ public static class Program
         foreach (string name in new[] { "Polaroid", "Defibrillator", "Unknown gadget" })
             Console.WriteLine(name + " -> " + LocalizationApi.TranslatedName(new Item { itemName = name }));
         Console.WriteLine("Fountain (scan) -> " + LocalizationApi.ScanName(new ScanNodeProperties { headerText = "Fountain" }));
+        CallExtensionSlots();
+    }
+
+    // In the game LCKP's own hooks call the slots that Awake filled; here the host does.
+    static void CallExtensionSlots()
+    {
+        foreach (string typed in new[] { "업그레이드", " 업글 ", "moons", null })
+            Show("Input", typed, LocalizationApi.Input(typed));
+
+        GameObject medStation = new GameObject("MedStation"), shutter = new GameObject("ShutterSwitch");
+        medStation.AddComponent<MedStationItem>();
+        shutter.AddComponent<ShutterSwitchBehavior>();
+        InteractTrigger heal = Under<InteractTrigger>(medStation), toggle = Under<InteractTrigger>(shutter);
+        InteractTrigger plain = new GameObject("Door").AddComponent<InteractTrigger>();
+        Show("Cursor (med station)", "Heal : [E]", LocalizationApi.Cursor(heal, "Heal : [E]"));
+        Show("Cursor (shutter)", "Toggle shutter : [E]", LocalizationApi.Cursor(toggle, "Toggle shutter : [E]"));
+        Show("Cursor", "Craft (2/3) [E]", LocalizationApi.Cursor(plain, "Craft (2/3) [E]"));
+        Show("Cursor", "Floor 3 : [E]", LocalizationApi.Cursor(plain, "Floor 3 : [E]"));
+        Show("Cursor (no round)", "Confirm : [E]", LocalizationApi.Cursor(plain, "Confirm : [E]"));
+        StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
+        StartOfRound.Instance.currentLevel = new SelectableLevel { PlanetName = "47 Gratar" };
+        Show("Cursor (on Gratar)", "Confirm : [E]", LocalizationApi.Cursor(plain, "Confirm : [E]"));
+        Show("Cursor", null, LocalizationApi.Cursor(null, null));
+
+        foreach (string text in new[] { "HEALTH RISK!\n\nForeign matter in the air filter\n\nFilter blockage: 42%", "3 uses left", "Filter blockage: 42%" })
+            Show("Gameplay", text, LocalizationApi.Gameplay(text));
+
+        Show("ScanDetail", "Weight:", LocalizationApi.ScanDetail("Weight:", false));
+        Show("ScanDetail (enemy)", "[DANGER]", LocalizationApi.ScanDetail("[DANGER]", true));
+        Show("ScanDetail (not an enemy)", "[DANGER]", LocalizationApi.ScanDetail("[DANGER]", false));
+        Show("ScanDetail (enemy)", "Cause of death: Unknown", LocalizationApi.ScanDetail("Cause of death: Unknown", true));
+
+        // LCKP holds the Korean lore; the enemy's English node is registered as the game would.
+        LocalizationApi.Lore["ShrimpEnemy"] = new[] { "새우", "새우는 굶주린 개처럼 생긴 생물입니다." };
+        LocalizationApi.RegisterLoreNode(new TerminalNode { creatureName = "Shrimp" }, "ShrimpEnemy");
+        foreach (string name in new[] { "Body of Alex", "Turret", "Shrimp", "Nobody" })
+            Show("ScanEntity", name, LocalizationApi.ScanEntity(name));
+
+        GameObject cocoon = new GameObject("HungToDry.AbandonedCocoon");
+        ScanNodeProperties cocoonNode = Under<ScanNodeProperties>(cocoon), stationNode = Under<ScanNodeProperties>(medStation),
+            shutterNode = Under<ScanNodeProperties>(shutter), plainNode = new GameObject("Rock").AddComponent<ScanNodeProperties>();
+        cocoonNode.headerText = "Cocoon"; cocoonNode.subText = "Abandoned";
+        stationNode.headerText = "Med Station"; stationNode.subText = "Fully heal yourself";
+        shutterNode.headerText = "Shutter Switch"; shutterNode.subText = "Toggles the shutters";
+        plainNode.headerText = "Rock"; plainNode.subText = "Just a rock";
+        foreach (ScanNodeProperties node in new[] { cocoonNode, stationNode, shutterNode, plainNode })
+            foreach (bool header in new[] { true, false })
+                Show("ScanNodeText", header ? node.headerText : node.subText, LocalizationApi.ScanNodeText(node, header));
+
+        // The page goes on to LCKP's own terminal translation, which knows this response.
+        LocalizationApi.StatusText["The ship is in orbit."] = "함선이 궤도에 있습니다.";
+        Show("TerminalPage", "The ship is in orbit.", LocalizationApi.TerminalPage("The ship is in orbit.", new TerminalNode(), null));
+        foreach (string page in new[] { "> LATEGAME UPGRADES\n  Back", "1. Play game\n2. Exit\n3. Quit" })
+            Show("TerminalPost", page, LocalizationApi.TerminalPost(page));
+
+        TerminalNode gratarInfo = new TerminalNode { displayText = "GRATAR\nA moon for crafting." };
+        PatchedContent.ExtendedLevels.Add(new ExtendedLevel { InfoNode = new TerminalNode() });
+        PatchedContent.ExtendedLevels.Add(new ExtendedLevel { InfoNode = gratarInfo, SelectableLevel = StartOfRound.Instance.currentLevel });
+        LocalizationApi.MoonInfoDescriptions["47 Gratar"] = "그라타르\n제작을 위한 위성입니다.";
+        Show("MoonInfo", gratarInfo.displayText, LocalizationApi.MoonInfo(gratarInfo.displayText, gratarInfo));
+        Show("MoonInfo (node of no level)", "ASSURANCE", LocalizationApi.MoonInfo("ASSURANCE", new TerminalNode()));
+
+        TMP_FontAsset hudFont = new TMP_FontAsset { name = "HUD font" };
+        hudFont.characters.UnionWith("경고");
+        HUDManager hud = new GameObject("HUD").AddComponent<HUDManager>();
+        hud.planetInfoHeaderText = Under<TextMeshProUGUI>(hud.gameObject);
+        hud.planetInfoHeaderText.font = hudFont;
+        GameObject warning = new GameObject("Warning") { scene = new Scene("Level10Narcotic") };
+        TextMeshProUGUI label = warning.AddComponent<TextMeshProUGUI>();
+        label.text = "!!!WARNING!!!";
+        LocalizationApi.Landing(hud, "Gratar");
+        Show("Landing on Gratar: warning", "!!!WARNING!!!", label.text);
+        LocalizationApi.Landing(hud, "narcotic");
+        Show("Landing on Narcotic: warning", "!!!WARNING!!!", label.text + " (font " + label.font.name + ")");
+    }
+
+    static void Show(string slot, object input, object output)
+    {
+        Console.WriteLine(slot + ": " + Quote(input) + " -> " + Quote(output));
+    }
+
+    static string Quote(object value)
+    {
+        return value == null ? "null" : "\"" + value.ToString().Replace("\n", "\\n") + "\"";
+    }
+
+    // A new game object under parent, holding a new T.
+    static T Under<T>(GameObject parent) where T : Component
+    {
+        GameObject child = new GameObject(parent.name + " part");
+        child.transform.parent = parent.transform;
+        return child.AddComponent<T>();
     }
 }
