@@ -64,6 +64,8 @@ public class Terminal : MonoBehaviour
     public List<TerminalNode> logEntryFiles = new List<TerminalNode>();
     public List<int> unlockedStoryLogs = new List<int>();
     public List<int> newlyUnlockedStoryLogs = new List<int>();
+    public Item[] buyableItemsList = new Item[0];
+    public SelectableLevel[] moonsCatalogueList = new SelectableLevel[0];
 
     public string TextPostProcess(string modifiedDisplayText, TerminalNode node) { return modifiedDisplayText; }
 
@@ -85,7 +87,7 @@ public class Terminal : MonoBehaviour
         return logEntryFiles.Find(n => n != null && string.Equals(n.creatureName, typed, System.StringComparison.OrdinalIgnoreCase));
     }
 
-    private string RemovePunctuation(string s)
+    public string RemovePunctuation(string s)
     {
         System.Text.StringBuilder kept = new System.Text.StringBuilder();
         foreach (char c in s)

@@ -142,12 +142,20 @@ namespace LCKP
         public static string TerminalCommandLabel(string command) { return Look(TerminalCommands, command); }
         public static string TranslateTerminalResponses(string text) { return Look(StatusText, text); }
 
+        // Each line of the page, trimmed, is looked up; its indentation stays.
         public static string LocalizeTerminalPageCore(string text, TerminalNode node, string formatter)
         {
-            return TranslateTerminalResponses(text);
+            return Regex.Replace(text, @"(?m)^(?<indent>[ \t]*)(?<line>[^\r\n]*)", match =>
+                match.Groups["indent"].Value + TranslateTerminalResponses(match.Groups["line"].Value));
         }
 
-        public static string TranslateFormatterDetail(string detail) { return Look(TerminalUtilsOptions, detail); }
+        // "SORT: price" gives the command label and the option value, each looked up.
+        public static string TranslateFormatterDetail(string detail)
+        {
+            Match parts = Regex.Match(detail, @"^(?<label>\w+):\s*(?<value>.*)$");
+            return parts.Success ? TerminalCommandLabel(parts.Groups["label"].Value) + ": " +
+                Look(TerminalUtilsOptions, parts.Groups["value"].Value) : detail;
+        }
         public static string TranslateFormatterWeather(string cell) { return Look(WeatherLabels, cell); }
         public static string TranslateFormatterProducts(string text) { return Look(StoreNames, text); }
         public static string TranslateTerminalValues(string text) { return Look(StatusText, text); }

@@ -3,6 +3,8 @@
  * with only the members the plug-in reads and patches.
  */
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using UnityEngine;
 
 namespace LethalLevelLoader
@@ -11,6 +13,8 @@ namespace LethalLevelLoader
     {
         public TerminalNode InfoNode;
         public SelectableLevel SelectableLevel;
+        // Stand-in data: the interiors the level can generate, by name, with their rarity.
+        public Dictionary<string, int> DungeonRarities = new Dictionary<string, int>();
     }
 
     public class ExtendedEnemyType : ScriptableObject
@@ -30,10 +34,26 @@ namespace LethalLevelLoader
 
     public static class TerminalManager
     {
-        public static void CreateEnemyTypeTerminalData(ExtendedEnemyType extendedEnemyType) { }
+        // Each gives the content its terminal node, named after the asset, when it came without one.
+        public static void CreateEnemyTypeTerminalData(ExtendedEnemyType extendedEnemyType)
+        {
+            if (extendedEnemyType.EnemyInfoNode == null) extendedEnemyType.EnemyInfoNode = new TerminalNode { creatureName = extendedEnemyType.name };
+        }
 
-        public static void CreateStoryLogTerminalData(ExtendedStoryLog extendedStoryLog) { }
+        public static void CreateStoryLogTerminalData(ExtendedStoryLog extendedStoryLog)
+        {
+            if (extendedStoryLog.StoryLogNode == null) extendedStoryLog.StoryLogNode = new TerminalNode { creatureName = extendedStoryLog.name };
+        }
 
-        public static string GetSimulationResultsText(ExtendedLevel extendedLevel) { return ""; }
+        // The simulate command's page: the moon, then each interior's share of the total rarity.
+        public static string GetSimulationResultsText(ExtendedLevel extendedLevel)
+        {
+            StringBuilder text = new StringBuilder("Simulating arrival to ").Append(extendedLevel.SelectableLevel.PlanetName);
+            text.Append("\nAnalyzing potential remnants found on surface.\nListing generated probabilities below.\n\nPOSSIBLE STRUCTURES:\n");
+            int total = extendedLevel.DungeonRarities.Values.Sum();
+            foreach (KeyValuePair<string, int> dungeon in extendedLevel.DungeonRarities)
+                text.Append("* ").Append(dungeon.Key).Append("   // ").Append(dungeon.Value * 100 / total).Append("%\n");
+            return text.ToString();
+        }
     }
 }

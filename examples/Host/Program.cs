@@ -7,10 +7,18 @@ using System;
 using BepInEx;
 using BepInEx.Bootstrap;
 using GeneralImprovements.Items;
+using InteractiveTerminalAPI.UI.Page;
+using InteractiveTerminalAPI.UI.Screen;
+using InteractiveTerminalAPI.Util;
 using IXRARO;
 using LCKP;
 using LethalLevelLoader;
+using LethalLib.Modules;
+using MoreShipUpgrades.UI.Application;
+using MoreShipUpgrades.UI.TerminalNodes;
 using ShipWindows.ShutterSwitch;
+using TerminalUtils.Nodes;
+using TerminalUtils.Patches;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -28,6 +36,7 @@ public static class Program
             Console.WriteLine(name + " -> " + LocalizationApi.TranslatedName(new Item { itemName = name }));
         Console.WriteLine("Fountain (scan) -> " + LocalizationApi.ScanName(new ScanNodeProperties { headerText = "Fountain" }));
         CallExtensionSlots();
+        CallTerminalJobs();
     }
 
     // In the game LCKP's own hooks call the slots that Awake filled; here the host does.
@@ -101,6 +110,76 @@ public static class Program
         Show("Landing on Gratar: warning", "!!!WARNING!!!", label.text);
         LocalizationApi.Landing(hud, "narcotic");
         Show("Landing on Narcotic: warning", "!!!WARNING!!!", label.text + " (font " + label.font.name + ")");
+    }
+
+    // Jobs 2 to 6: the TerminalUtils pages, LethalLevelLoader's lore and simulation, and the LGU terminal.
+    static void CallTerminalJobs()
+    {
+        LocalizationApi.TerminalCommands["sort"] = "정렬";
+        LocalizationApi.TerminalCommands["filter"] = "필터";
+        LocalizationApi.TerminalCommands["preview"] = "미리보기";
+        LocalizationApi.TerminalUtilsOptions["name"] = "이름";
+        LocalizationApi.TerminalUtilsOptions["weather"] = "날씨";
+        LocalizationApi.TerminalUtilsOptions["none"] = "없음";
+        LocalizationApi.StatusText["Welcome to the exomoons catalogue."] = "위성 목록입니다.";
+        Terminal terminal = new GameObject("Terminal").AddComponent<Terminal>();
+        terminal.screenText = terminal.gameObject.AddComponent<TMP_InputField>();
+        terminal.moonsCatalogueList = new[] { new SelectableLevel { PlanetName = "Titan" }, new SelectableLevel { PlanetName = "Experimentation" } };
+        foreach (string typed in new[] { "정렬 이름", "preview 없음", "정렬abc" })
+        {
+            terminal.screenText.text = "\n\n" + typed;
+            terminal.textAdded = typed.Length;
+            TerminalNode page = null;
+            bool handled = !TerminalParsePlayerSentencePatch.GameMethodPatch(terminal, ref page);
+            Show("TerminalUtils command", typed, handled ? page.displayText : "(left to the game)");
+        }
+        terminal.screenText.text = new MoonCatalogue(terminal).GetNodeText(null);
+        Show("TerminalUtils scroll stops", terminal.screenText.text, TerminalScrollMousePatch.ScrollMouse_performed(terminal));
+
+        Item flashlight = new Item { itemName = "Flashlight" }, shovel = new Item { itemName = "Shovel" }, radio = new Item { itemName = "Old radio" };
+        terminal.buyableItemsList = new[] { flashlight, shovel, radio };
+        Items.shopItems.Add(new Items.ShopItem { item = shovel });
+        Items.shopItems.Add(new Items.ShopItem { item = radio, wasRemoved = true });
+        Show("TerminalUtils store (Old radio taken off sale)", "Flashlight, Shovel, Old radio", new StoreCatalogue(terminal).GetNodeText(null));
+
+        // LCKP holds the Korean lore; LethalLevelLoader registers each new entry's English node.
+        LocalizationApi.Lore["GiantSnailEnemy"] = new[] { "거대 달팽이", "껍데기가 단단한 느린 생물입니다." };
+        LocalizationApi.Lore["SmugglerLog"] = new[] { "밀수업자의 기록", "화물칸은 비어 있었다." };
+        LethalLevelLoader.TerminalManager.CreateEnemyTypeTerminalData(new ExtendedEnemyType
+            { name = "GiantSnailEnemy", EnemyInfoNode = new TerminalNode { creatureName = "Giant Snail" } });
+        LethalLevelLoader.TerminalManager.CreateStoryLogTerminalData(new ExtendedStoryLog { name = "SmugglerLog" });
+        foreach (string name in new[] { "Giant Snail", "Unknown Beast" })
+            Show("ScanEntity (lore)", name, LocalizationApi.ScanEntity(name));
+        Show("FindLore (story log)", "SmugglerLog", string.Join(" / ", LocalizationApi.FindLore(null, "SmugglerLog")));
+
+        LocalizationApi.terminalMoonNames["41 Experimentation"] = "41 익스페리멘테이션";
+        ExtendedLevel experimentation = new ExtendedLevel { SelectableLevel = new SelectableLevel { PlanetName = "41 Experimentation" } };
+        experimentation.DungeonRarities["MuseumInteriorFlow"] = 100;
+        experimentation.DungeonRarities["SpookyManorFlow"] = 100;
+        experimentation.DungeonRarities["Facility"] = 200;
+        Show("Simulation", "41 Experimentation", LethalLevelLoader.TerminalManager.GetSimulationResultsText(experimentation));
+
+        BoxedScreen store = new BoxedScreen { Title = "Lategame Upgrades", elements = { "Night Vision ●●○○ $300", "Efficient Engines ●○○○ $450" } };
+        BoxedScreen detail = new BoxedScreen { Title = "Night Vision", elements = { "Lets you see in the dark, and longer at each level.", "> Confirm", "Abort" } };
+        UpgradeStoreApplication upgrades = new UpgradeStoreApplication { currentPage = new PageCursorElement { elements = new[] { store } }, currentScreen = store };
+        Show("LGU store", "Lategame Upgrades", upgrades.GetApplicationText());
+        upgrades.currentScreen = detail;
+        Show("LGU store (upgrade detail)", "Night Vision", upgrades.GetApplicationText());
+        BoxedScreen contracts = new BoxedScreen { Title = "Contracts", elements = { "Exterminator contract on Titan", "> Abort" } };
+        Show("LGU contracts", "Contracts", new ContractApplication { currentScreen = contracts }.GetApplicationText());
+        Show("WrapText outside LGU", "Lets you see in the dark, and longer at each level.", Tools.WrapText("Lets you see in the dark, and longer at each level.", 20));
+
+        TerminalNode help = new TerminalNode { displayText = ">MOONS\nTo see the list of moons the autopilot can route to.\n" };
+        HelpTerminalNode.SetupLGUHelpCommand(help);
+        Show("LGU help", ">MOONS ... > LATEGAME UPGRADES", help.displayText);
+        terminal.terminalInUse = true;
+        foreach (string typed in new[] { "업글", "업글abc" })
+        {
+            terminal.screenText.text = "> " + typed;
+            terminal.textAdded = typed.Length;
+            terminal.OnSubmit();
+            Show("LGU submitted", typed, terminal.screenText.text + " (textAdded " + terminal.textAdded + ")");
+        }
     }
 
     static void Show(string slot, object input, object output)
