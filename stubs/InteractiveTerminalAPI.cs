@@ -17,17 +17,19 @@ namespace InteractiveTerminalAPI.Util
         public static string WrapText(string text, int availableLength, string leftPadding = "", string rightPadding = "", bool indentRight = true)
         {
             StringBuilder wrapped = new StringBuilder();
+            void Write(string row) => wrapped.Append(leftPadding).Append(indentRight ? row.PadRight(availableLength) : row).Append(rightPadding).Append('\n');
             string line = "";
             foreach (string word in text.Split(' '))
             {
                 if (line.Length > 0 && line.Length + 1 + word.Length > availableLength)
                 {
-                    wrapped.Append(leftPadding).Append(indentRight ? line.PadRight(availableLength) : line).Append(rightPadding).Append('\n');
+                    Write(line);
                     line = word;
                 }
                 else line = line.Length == 0 ? word : line + " " + word;
             }
-            return wrapped.Append(leftPadding).Append(indentRight ? line.PadRight(availableLength) : line).Append(rightPadding).Append('\n').ToString();
+            Write(line);
+            return wrapped.ToString();
         }
     }
 }
