@@ -67,7 +67,14 @@ public class Terminal : MonoBehaviour
     public Item[] buyableItemsList = new Item[0];
     public SelectableLevel[] moonsCatalogueList = new SelectableLevel[0];
 
-    public string TextPostProcess(string modifiedDisplayText, TerminalNode node) { return modifiedDisplayText; }
+    // Lists the unlocked story logs where the page asks for them, each newly unlocked one marked.
+    public string TextPostProcess(string modifiedDisplayText, TerminalNode node)
+    {
+        System.Text.StringBuilder logs = new System.Text.StringBuilder();
+        foreach (int id in unlockedStoryLogs.FindAll(id => id < logEntryFiles.Count))
+            logs.Append(logEntryFiles[id].creatureName + (newlyUnlockedStoryLogs.Contains(id) ? " (NEW)" : "") + "\n");
+        return modifiedDisplayText.Replace("[currentUnlockedLogsList]", logs.ToString());
+    }
 
     public void LoadNewNode(TerminalNode node)
     {
@@ -112,7 +119,14 @@ public class HUDManager : NetworkBehaviour
     private float yOffsetAmount;
     private int boxesAdded;
 
-    public void DisplayTip(string headerText, string bodyText, bool isWarning = false, bool useSave = false, string prefsKey = "LC_Tip1") { }
+    public TextMeshProUGUI tipsPanelHeader;
+    public TextMeshProUGUI tipsPanelBody;
+
+    public void DisplayTip(string headerText, string bodyText, bool isWarning = false, bool useSave = false, string prefsKey = "LC_Tip1")
+    {
+        tipsPanelHeader.text = headerText;
+        tipsPanelBody.text = bodyText;
+    }
 
     public void ChangeControlTip(int toolTipNumber, string changeTo, bool clearAllOther = false)
     {

@@ -1,6 +1,7 @@
 /*
  * Stand-in for Unity Netcode for GameObjects: the networked behaviour base class, with only
- * the ownership flag the plug-in reads.
+ * the ownership flag the plug-in reads, and a networked variable that tells its listeners of each
+ * new value.
  */
 using UnityEngine;
 
@@ -9,5 +10,19 @@ namespace Unity.Netcode
     public class NetworkBehaviour : MonoBehaviour
     {
         public bool IsOwner { get; set; }
+    }
+
+    public class NetworkVariable<T>
+    {
+        public delegate void OnValueChangedDelegate(T previousValue, T newValue);
+
+        public OnValueChangedDelegate OnValueChanged;
+        T value;
+
+        public T Value
+        {
+            get { return value; }
+            set { T previous = this.value; this.value = value; OnValueChanged?.Invoke(previous, value); }
+        }
     }
 }

@@ -1,7 +1,8 @@
 /*
- * Stand-in for the Unity engine (UnityEngine, .UI, .SceneManagement, .Rendering, .Events): the
- * engine is not here, so these plain types hold only the members the plug-in uses. Game objects
- * keep a list of components and a transform tree so lookups by type and path work.
+ * Stand-in for the Unity engine (UnityEngine, .UI, .SceneManagement, .Rendering, .Events) and the
+ * fixed string of its Collections package: the engine is not here, so these plain types hold only
+ * the members the plug-in uses. Game objects keep a list of components and a transform tree so
+ * lookups by type and path work.
  */
 using System;
 using System.Collections.Generic;
@@ -273,6 +274,21 @@ namespace UnityEngine
     public static class Resources
     {
         public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.FindObjectsOfType<T>(true); }
+    }
+}
+
+namespace Unity.Collections
+{
+    // A fixed-size string as Unity's Collections package keeps it; here it simply holds the text.
+    public struct FixedString4096Bytes
+    {
+        readonly string value;
+
+        public FixedString4096Bytes(string source) { value = source; }
+
+        public static implicit operator FixedString4096Bytes(string source) { return new FixedString4096Bytes(source); }
+
+        public override string ToString() { return value ?? ""; }
     }
 }
 

@@ -6,6 +6,8 @@
 using System;
 using BepInEx;
 using BepInEx.Bootstrap;
+using BrutalCompanyMinus;
+using CustomStoryLogs;
 using GeneralImprovements.Items;
 using InteractiveTerminalAPI.UI.Page;
 using InteractiveTerminalAPI.UI.Screen;
@@ -13,6 +15,7 @@ using InteractiveTerminalAPI.Util;
 using IXRARO;
 using LCKP;
 using LethalLevelLoader;
+using LethalSnapProject.Behaviour;
 using LethalLib.Modules;
 using MoreShipUpgrades.UI.Application;
 using MoreShipUpgrades.UI.TerminalNodes;
@@ -37,6 +40,7 @@ public static class Program
         Console.WriteLine("Fountain (scan) -> " + LocalizationApi.ScanName(new ScanNodeProperties { headerText = "Fountain" }));
         CallExtensionSlots();
         CallTerminalJobs();
+        CallHudJobs();
     }
 
     // In the game LCKP's own hooks call the slots that Awake filled; here the host does.
@@ -180,6 +184,65 @@ public static class Program
             terminal.OnSubmit();
             Show("LGU submitted", typed, terminal.screenText.text + " (textAdded " + terminal.textAdded + ")");
         }
+    }
+
+    // Jobs 7, 8, 9 and 12: LethalSnap and held-item control tips, Brutal's HUD, and the story-log page.
+    static void CallHudJobs()
+    {
+        HUDManager hud = HUDManager.Instance = new GameObject("HUD (control tips)").AddComponent<HUDManager>();
+        hud.controlTipLines = new[] { Under<TextMeshProUGUI>(hud.gameObject), Under<TextMeshProUGUI>(hud.gameObject), Under<TextMeshProUGUI>(hud.gameObject) };
+        GrabbableObject camera = new GameObject("Polaroid").AddComponent<PolaroidItem>();
+        camera.itemProperties = new Item { itemName = "Polaroid", toolTips = new[] { "Take picture : [LMB]", "Zoom : [Q]", "Flash [F]" } };
+        camera.SetControlTipsForItem();
+        Show("LethalSnap tips", "Take picture : [LMB], Zoom : [Q], Flash [F]", string.Join(", ", Array.ConvertAll(hud.controlTipLines, line => line.text)));
+
+        hud.ChangeControlTipMultiple(new[] { "Press sync to start song : [LMB]", "Remaining Uses - 3", "Stored Gumballs: 2/5" }, true, null);
+        Show("Held-item tips", "Press sync to start song : [LMB], Remaining Uses - 3, Stored Gumballs: 2/5", string.Join(", ", Array.ConvertAll(hud.controlTipLines, line => line.text)));
+        foreach (string tip in new[] { "Play [E]", "Drink [E]", "Unknown gadget [Q]", null })
+        {
+            hud.ChangeControlTip(0, tip);
+            Show("Held-item tip", tip, hud.controlTipLines[0].text);
+        }
+
+        hud.tipsPanelHeader = Under<TextMeshProUGUI>(hud.gameObject);
+        hud.tipsPanelBody = Under<TextMeshProUGUI>(hud.gameObject);
+        Net net = new GameObject("BrutalNet").AddComponent<Net>();
+        foreach (string[] tip in new[] { new[] { "BOMBARDMENT IN 15 SECONDS", "TAKE COVER!!!" }, new[] { "BOMBARDMENT IN 30 SECONDS", "TAKE COVER!!!" } })
+        {
+            net.DisplayTipClientRpc(tip[0], tip[1], true);
+            Show("Brutal tip", tip[0] + " / " + tip[1], hud.tipsPanelHeader.text + " / " + hud.tipsPanelBody.text);
+        }
+        UI panel = new GameObject("BrutalUI").AddComponent<UI>();
+        panel.letter = new GameObject("Letter", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+        panel.letter.rectTransform.rect = new Rect { width = 40f, height = 30f };
+        panel.panelText = Under<TextMeshProUGUI>(panel.gameObject);
+        net.textUI.Value = "<color=#000000>Events:</color> Bounty";
+        panel.Start();
+        Show("Brutal key letter (40 by 30)", "font size 0, auto sizing off", "font size " + panel.letter.fontSize + ", auto sizing " + (panel.letter.enableAutoSizing ? "on" : "off"));
+        Show("Brutal panel", "<color=#000000>Events:</color> Bounty", panel.panelText.text);
+        net.textUI.Value = "<color=#000000ff>Difficulty:</color> <color=#00FF00>Easy</color>";
+        Show("Brutal panel (new text)", "<color=#000000ff>Difficulty:</color> <color=#00FF00>Easy</color>", panel.panelText.text);
+
+        // The log page of the game's terminal; CustomStoryLogs adds its unlocked logs' titles below the game's.
+        LocalizationApi.StatusText["Smells here!"] = "하수구 냄새";
+        LocalizationApi.StatusText["Sound behind the wall"] = "벽 너머의 소리";
+        LocalizationApi.StatusText["Golden planet"] = "금빛 행성";
+        Terminal terminal = new GameObject("Terminal (logs)").AddComponent<Terminal>();
+        terminal.screenText = terminal.gameObject.AddComponent<TMP_InputField>();
+        foreach (string title in new[] { "Smells here!", "Sound behind the wall", "Golden planet" })
+            terminal.logEntryFiles.Add(new TerminalNode { creatureName = title });
+        terminal.unlockedStoryLogs.AddRange(new[] { 0, 1, 2, 7 });
+        terminal.newlyUnlockedStoryLogs.Add(1);
+        CustomStoryLogs.CustomStoryLogs.RegisteredLogs[100] = new CustomLogData { LogName = "Archaeology Theory 2" };
+        CustomStoryLogs.CustomStoryLogs.RegisteredLogs[101] = new CustomLogData { LogName = "Archaeology Theory 1" };
+        CustomStoryLogs.CustomStoryLogs.ReceiveUnlockMsgFromServer(100);
+        CustomStoryLogs.CustomStoryLogs.ReceiveUnlockMsgFromServer(101);
+        TerminalNode logs = new TerminalNode { name = "LogsHub", displayText = "SIGURD'S LOG ENTRIES\n\n[currentUnlockedLogsList]\n고고학 '이론' 2호\n고고학 '이론' 1호\n" };
+        terminal.LoadNewNode(logs);
+        Show("Sigurd list (unknown id 7 left out)", logs.displayText, terminal.screenText.text);
+        terminal.LoadNewNode(new TerminalNode { name = "Logs101", storyLogFileID = 101, displayText = "Archaeology Theory 1" });
+        terminal.LoadNewNode(logs);
+        Show("Sigurd list (log 101 read)", logs.displayText, terminal.screenText.text);
     }
 
     static void Show(string slot, object input, object output)
