@@ -67,6 +67,10 @@ public class Terminal : MonoBehaviour
     public Item[] buyableItemsList = new Item[0];
     public SelectableLevel[] moonsCatalogueList = new SelectableLevel[0];
 
+    // Unity calls Start before the first frame; here the host does. The game's own setup isn't
+    // needed here; mods hook it.
+    public void Start() { }
+
     // Lists the unlocked story logs where the page asks for them, each newly unlocked one marked.
     public string TextPostProcess(string modifiedDisplayText, TerminalNode node)
     {
@@ -153,6 +157,7 @@ public class StartOfRound : NetworkBehaviour
     public static StartOfRound Instance { get; set; }
 
     public SelectableLevel currentLevel;
+    public bool inShipPhase = true;
     public Transform elevatorTransform;
     public PlayerControllerB[] allPlayerScripts = new PlayerControllerB[0];
 }

@@ -19,7 +19,7 @@ namespace UnityEngine
 
         public Object() { lock (Live) Live.Add(this); }
 
-        public virtual string name { get; set; }
+        public virtual string name { get; set; } = "";
 
         public int GetInstanceID() { return id; }
 

@@ -8,6 +8,7 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using BrutalCompanyMinus;
 using CustomStoryLogs;
+using CustomStoryLogs.Tools;
 using GeneralImprovements.Items;
 using InteractiveTerminalAPI.UI.Page;
 using InteractiveTerminalAPI.UI.Screen;
@@ -25,12 +26,15 @@ using TerminalUtils.Patches;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using WesleysInteriorTools.Features;
 
 public static class Program
 {
     public static void Main()
     {
         Console.OutputEncoding = System.Text.Encoding.UTF8;
+        // CustomStoryLogs, a soft dependency of the plug-in, loads first.
+        Chainloader.PluginInfos["Yorimor.CustomStoryLogs"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<CustomStoryLogs.CustomStoryLogs>() };
         PluginInfo info = new PluginInfo();
         Chainloader.PluginInfos["dravatia.ixraro"] = info;
         info.Instance = new GameObject("BepInEx_Manager").AddComponent<ScrapDisplayPlugin>();
@@ -41,6 +45,15 @@ public static class Program
         CallExtensionSlots();
         CallTerminalJobs();
         CallHudJobs();
+        CallWesleyJobs();
+
+        // The loader destroys the plug-in when the game quits: scenes loaded after that keep their text.
+        GameObject empra = new GameObject("Cutscenestuff") { scene = new Scene("EmpraScene") };
+        TextMeshProUGUI alert = Under<TextMeshProUGUI>(empra, "LowO2Warning");
+        alert.text = "ALERT!";
+        UnityEngine.Object.Destroy(info.Instance);
+        SceneManager.LoadScene("EmpraScene");
+        Show("Scene text after OnDestroy", "ALERT!", alert.text);
     }
 
     // In the game LCKP's own hooks call the slots that Awake filled; here the host does.
@@ -237,12 +250,104 @@ public static class Program
         CustomStoryLogs.CustomStoryLogs.RegisteredLogs[101] = new CustomLogData { LogName = "Archaeology Theory 1" };
         CustomStoryLogs.CustomStoryLogs.ReceiveUnlockMsgFromServer(100);
         CustomStoryLogs.CustomStoryLogs.ReceiveUnlockMsgFromServer(101);
-        TerminalNode logs = new TerminalNode { name = "LogsHub", displayText = "SIGURD'S LOG ENTRIES\n\n[currentUnlockedLogsList]\n고고학 '이론' 2호\n고고학 '이론' 1호\n" };
+        TerminalNode logs = new TerminalNode { name = "LogsHub", displayText = "SIGURD'S LOG ENTRIES\n\n[currentUnlockedLogsList]" };
         terminal.LoadNewNode(logs);
         Show("Sigurd list (unknown id 7 left out)", logs.displayText, terminal.screenText.text);
         terminal.LoadNewNode(new TerminalNode { name = "Logs101", storyLogFileID = 101, displayText = "Archaeology Theory 1" });
         terminal.LoadNewNode(logs);
         Show("Sigurd list (log 101 read)", logs.displayText, terminal.screenText.text);
+    }
+
+    // Jobs 10, 11, 13 and 27: Wesley's story logs through CustomStoryLogs, the autopsy and log-placement screens, and scene text.
+    static void CallWesleyJobs()
+    {
+        HUDManager hud = HUDManager.Instance;
+        hud.planetInfoHeaderText = Under<TextMeshProUGUI>(hud.gameObject);
+        hud.planetInfoHeaderText.font = new TMP_FontAsset { name = "HUD font" };
+        CustomStoryLogs.CustomStoryLogs.RegisteredLogs.Clear();
+        CustomStoryLogs.CustomStoryLogs.UnlockedLogs.Clear();
+        string[][] wesley = {
+            new[] { "Archaeology Theory 1", "<b>Archaeology Theory 1</b>\nThis drawing holds the mad thoughts of beasts that sat at a dashboard some fifteen thousand years ago, working its settings.\nI think they looked like this.\n\n" },
+            new[] { "Archaeology Theory 2", "<b>Archaeology Theory 2</b>\nThe old writers thought this drawing mattered.\n\n" },
+            new[] { "Lost Notes", "Nobody kept these.\n\n" } };
+        for (int index = 0; index < wesley.Length; index++)
+            CustomStoryLogs.CustomStoryLogs.RegisteredLogs[200 + index] = new CustomLogData { ModGUID = "Wesley.StoryLogs", LogName = wesley[index][0], LogText = wesley[index][1] };
+        Terminal terminal = new GameObject("Terminal (Wesley logs)").AddComponent<Terminal>();
+        terminal.screenText = terminal.gameObject.AddComponent<TMP_InputField>();
+        terminal.Start();
+        foreach (int id in new[] { 200, 202 })
+        {
+            CustomStoryLogs.CustomStoryLogs.ReceiveUnlockMsgFromServer(id);
+            Show("Unlock tip", "Found '" + wesley[id - 200][0] + "'", hud.tipsPanelBody.text);
+        }
+        for (int index = 0; index < wesley.Length; index++)
+        {
+            terminal.screenText.text = "(terminal home)";
+            terminal.LoadNewNode(terminal.logEntryFiles[index]);
+            Show("Story log " + (index == 1 ? "(locked) " : "") + wesley[index][0], wesley[index][1], terminal.screenText.text);
+        }
+        terminal.LoadNewNode(new TerminalNode { storyLogFileID = 200, displayText = wesley[0][1] });
+        Show("Story log node with English text", wesley[0][1], terminal.screenText.text);
+        terminal.LoadNewNode(new TerminalNode { name = "LogsHub", displayText = "SIGURD'S LOG ENTRIES\n\n[currentUnlockedLogsList]" });
+        Show("Log page", "SIGURD'S LOG ENTRIES\n\n[currentUnlockedLogsList]", terminal.screenText.text);
+
+        AutopsyObjective autopsy = new GameObject("Autopsy").AddComponent<AutopsyObjective>();
+        for (int index = 0; index < 2; index++)
+        {
+            autopsy.NameTexts.Add(Under<TextMeshProUGUI>(autopsy.gameObject));
+            autopsy.MorgueNameTexts.Add(Under<TextMeshProUGUI>(autopsy.gameObject));
+        }
+        autopsy.SetupAutopsyValuesClientRpc(new[] { "HEART", "Spleen" });
+        Show("Autopsy names", "HEART, Spleen", string.Join(", ", autopsy.NameTexts.ConvertAll(label => label.text)) + " (morgue " + string.Join(", ", autopsy.MorgueNameTexts.ConvertAll(label => label.text)) + ", font " + autopsy.NameTexts[0].font.name + ")");
+        AutopsyHint hint = new GameObject("Autopsy hint").AddComponent<AutopsyHint>();
+        hint.text = Under<TextMeshProUGUI>(hint.gameObject);
+        foreach (string text in new[] { "TAKE THE ORGANS TO THE MORGUE", "" })
+        {
+            hint.SetText(text);
+            Show("Autopsy hint", text, hint.text.text);
+        }
+        TextMeshProUGUI display = new GameObject("Dungeon display").AddComponent<TextMeshProUGUI>();
+        display.text = "REPLY BACK";
+        new GameObject("RoundManager").AddComponent<RoundManager>().GeneratedFloorPostProcessing();
+        Show("Dungeon display after floor generation", "REPLY BACK", display.text);
+
+        LogPlacementTool tool = new GameObject("Log placement tool").AddComponent<LogPlacementTool>();
+        GameObject canvas = new GameObject("Placement canvas");
+        canvas.transform.parent = tool.transform;
+        canvas.SetActive(false);
+        tool.canvas = canvas.transform;
+        string[] captions = { "CustomStoryLogs Placement Tool\nAlt+L: Toggle Menu\t\tAlt+K: Toggle Edit", "Moon", " Save to Json ", "Undo" };
+        foreach (string caption in captions) Under<TextMeshProUGUI>(canvas).text = caption;
+        TMP_InputField field = Under<TMP_InputField>(canvas);
+        field.textComponent = Under<TextMeshProUGUI>(canvas);
+        field.textComponent.text = "Enter text...";
+        tool.ActivateTool();
+        Show("Placement tool", string.Join(" | ", captions) + " | Enter text...", string.Join(" | ", Array.ConvertAll(canvas.GetComponentsInChildren<TMP_Text>(true), label => label.text)) + " (field font " + field.textComponent.font.name + ")");
+        LogPlacementUI placement = new GameObject("Log placement UI").AddComponent<LogPlacementUI>();
+        placement.statusText = Under<TextMeshProUGUI>(placement.gameObject);
+        foreach (bool inShip in new[] { true, false })
+        {
+            StartOfRound.Instance.inShipPhase = inShip;
+            placement.Update();
+            Show("Placement status (" + (inShip ? "in the ship" : "landed") + ")", inShip ? "Not on a moon!" : StartOfRound.Instance.currentLevel.PlanetName, placement.statusText.text);
+        }
+        // Scenes that the game loads, each with its labels; LCKP holds the door status.
+        LocalizationApi.StatusText["DOOR POWER:"] = "문 전원:";
+        string[][] scenes = {
+            new[] { "Level2Flow", "ShipWarningDisplay", "Warning", "!!!WARNING!!!" },
+            new[] { "Level2Flow", "ShipWarningDisplay", "Status", "Autopilot status: nominal" },
+            new[] { "OldredScene", "Cube.002", "LogText1", "UNABLE TO START.\nPLEASE FIX ISSUES\nPress any key" },
+            new[] { "BerunahScene", "Cutscenestuff", "Line", "I was there" },
+            new[] { "EmpraScene", "Cutscenestuff", "LowO2Warning", "ALERT!" },
+            new[] { "SpecialPlaceScene", "Environment", "doorHydraulics", "DOOR POWER:" },
+            new[] { "SpecialPlaceScene", "Lobby", "doorHydraulics", "DOOR POWER:" } };
+        foreach (string[] scene in scenes)
+        {
+            TextMeshProUGUI label = Under<TextMeshProUGUI>(new GameObject(scene[1]) { scene = new Scene(scene[0]) }, scene[2]);
+            label.text = scene[3];
+            SceneManager.LoadScene(scene[0]);
+            Show("Scene " + scene[0] + "/" + scene[1] + "/" + scene[2], scene[3], label.text);
+        }
     }
 
     static void Show(string slot, object input, object output)
@@ -256,9 +361,9 @@ public static class Program
     }
 
     // A new game object under parent, holding a new T.
-    static T Under<T>(GameObject parent) where T : Component
+    static T Under<T>(GameObject parent, string name = null) where T : Component
     {
-        GameObject child = new GameObject(parent.name + " part");
+        GameObject child = new GameObject(name ?? parent.name + " part");
         child.transform.parent = parent.transform;
         return child.AddComponent<T>();
     }

@@ -162,13 +162,13 @@ namespace IXRARO.Tests
             terminal.newlyUnlockedStoryLogs.Add(0);
             Custom(100, "Archaeology Theory 2");
             Custom(101, "Archaeology Theory 1");
-            TerminalNode hub = Hub("[currentUnlockedLogsList]고고학 '이론' 2호\n고고학 '이론' 1호");
+            TerminalNode hub = Hub("[currentUnlockedLogsList]");
             terminal.LoadNewNode(hub);
-            Assert.Equal("금빛 행성\n하수구 냄새" + New + "\n고고학 '이론' 1호" + New + "\n고고학 '이론' 2호" + New, terminal.screenText.text);
+            Assert.Equal("금빛 행성\n하수구 냄새" + New + "\n고고학 '이론' 1호" + New + "\n고고학 '이론' 2호" + New + "\n", terminal.screenText.text);
 
             terminal.LoadNewNode(new TerminalNode { name = "Log101", storyLogFileID = 101, displayText = "" });
             terminal.LoadNewNode(hub);
-            Assert.EndsWith("\n고고학 '이론' 1호\n고고학 '이론' 2호" + New, terminal.screenText.text);
+            Assert.EndsWith("\n고고학 '이론' 1호\n고고학 '이론' 2호" + New + "\n", terminal.screenText.text);
         }
 
         [Fact]
@@ -181,8 +181,7 @@ namespace IXRARO.Tests
 
             Custom(100, "Archaeology Theory 2", hidden: true);
             Custom(101, "Archaeology Theory 1");
-            Assert.Equal("고고학 '이론' 2호\n고고학 '이론' 1호" + New,
-                terminal.TextPostProcess("고고학 '이론' 2호\n고고학 '이론' 1호", Hub("")));
+            Assert.Equal("고고학 '이론' 2호\n고고학 '이론' 1호" + New + "\n", terminal.TextPostProcess("고고학 '이론' 2호", Hub("")));
         }
 
         [Fact]
@@ -191,7 +190,7 @@ namespace IXRARO.Tests
             Terminal terminal = Logs();
             Custom(101, "Archaeology Theory 1");
             StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
-            Assert.Equal("고고학 '이론' 1호", terminal.TextPostProcess("고고학 '이론' 1호", Hub("")));
+            Assert.Equal("\n고고학 '이론' 1호\n", terminal.TextPostProcess("", Hub("")));
         }
     }
 }

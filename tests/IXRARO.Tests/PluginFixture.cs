@@ -25,6 +25,8 @@ namespace IXRARO.Tests
             Console.SetOut(log);
             try
             {
+                // CustomStoryLogs, a soft dependency of the plug-in, loads first.
+                Chainloader.PluginInfos["Yorimor.CustomStoryLogs"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<CustomStoryLogs.CustomStoryLogs>() };
                 PluginInfo info = new PluginInfo();
                 Chainloader.PluginInfos["dravatia.ixraro"] = info;
                 info.Instance = Plugin = new GameObject("BepInEx_Manager").AddComponent<ScrapDisplayPlugin>();
