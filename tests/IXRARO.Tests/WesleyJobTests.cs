@@ -113,5 +113,138 @@ namespace IXRARO.Tests
             foreach (TerminalNode node in new[] { english, other, lost, unregistered }) terminal.LoadNewNode(node);
             Assert.Equal(new[] { Korean1 + "\r\n", Theory1, "Hand-written", "Game log" }, new[] { english.displayText, other.displayText, lost.displayText, unregistered.displayText });
         }
+
+        [Fact]
+        public void AutopsyNamesAndHintAreKoreanInTheHudFont()
+        {
+            TMP_FontAsset hudFont = Font("HUD");
+            Hud(hudFont);
+            AutopsyObjective autopsy = new GameObject("Autopsy").AddComponent<AutopsyObjective>();
+            autopsy.NameTexts.Add(Text("Name"));
+            autopsy.MorgueNameTexts.Add(Text("Morgue name"));
+            autopsy.SetupAutopsyValuesClientRpc(new[] { "HEART" });
+            Assert.Equal(new[] { "심장", "심장" }, new[] { autopsy.NameTexts[0].text, autopsy.MorgueNameTexts[0].text });
+            Assert.Same(hudFont, autopsy.NameTexts[0].font);
+            AutopsyHint hint = new GameObject("Hint").AddComponent<AutopsyHint>();
+            hint.text = Text("Hint text");
+            hint.SetText("TAKE THE ORGANS TO THE MORGUE");
+            Assert.Equal("장기를 영안실로 가져가십시오", hint.text.text);
+        }
+
+        [Fact]
+        public void SceneLabelRulesMatchTheTrimmedWholeTextAndBorrowTheHudFontOnlyForMissingHangul()
+        {
+            TMP_FontAsset hudFont = Font("HUD"), korean = Font("Korean", "간심장");
+            Hud(hudFont);
+            TextMeshProUGUI padded = Text("Padded", " LIVER "), lower = Text("Lower", "liver"), own = Text("Own font", "HEART"), hidden = Text("Hidden", "HEART");
+            own.font = korean;
+            hidden.gameObject.SetActive(false);
+            new GameObject("RoundManager").AddComponent<RoundManager>().GeneratedFloorPostProcessing();
+            Assert.Equal(new[] { "간", "liver", "심장", "심장" }, new[] { padded.text, lower.text, own.text, hidden.text });
+            Assert.Equal(new[] { hudFont, null, korean }, new[] { padded.font, lower.font, own.font });
+
+            Hud(null);
+            TextMeshProUGUI noHud = Text("No HUD", "LIVER");
+            new GameObject("RoundManager").AddComponent<RoundManager>().GeneratedFloorPostProcessing();
+            Assert.Equal("간", noHud.text);
+            Assert.Null(noHud.font);
+        }
+
+        [Fact]
+        public void LogPlacementMenuAndStatusAreKorean()
+        {
+            Hud(Font("HUD"));
+            LogPlacementTool tool = new GameObject("Tool").AddComponent<LogPlacementTool>();
+            tool.canvas = new GameObject("Canvas").transform;
+            TextMeshProUGUI moon = Text("Moon", "Moon", tool.canvas.gameObject), undo = Text("Undo", "Undo", tool.canvas.gameObject);
+            tool.ActivateTool();
+            Assert.Equal(new[] { "위성", "Undo" }, new[] { moon.text, undo.text });
+
+            LogPlacementUI placement = new GameObject("Placement").AddComponent<LogPlacementUI>();
+            placement.statusText = Text("Status");
+            StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
+            placement.Update();
+            Assert.Equal("위성에 착륙하지 않았습니다!", placement.statusText.text);
+        }
+
+        [Fact]
+        public void PlacementInputFieldsTakeTheHudFontOnlyWhenOneExistsAndTheirsLacksHangul()
+        {
+            TMP_FontAsset hudFont = Font("HUD"), korean = Font("Korean", "위");
+            TMP_InputField[] fields = new TMP_InputField[3];
+            foreach (TMP_FontAsset font in new[] { hudFont, null })
+            {
+                Hud(font);
+                LogPlacementTool tool = new GameObject("Tool").AddComponent<LogPlacementTool>();
+                tool.canvas = new GameObject("Canvas").transform;
+                for (int index = 0; index < fields.Length; index++)
+                {
+                    fields[index] = new GameObject("Field").AddComponent<TMP_InputField>();
+                    fields[index].transform.parent = tool.canvas;
+                    fields[index].textComponent = Text("Field text", "Enter text...");
+                }
+                fields[1].textComponent.font = korean;
+                fields[2].textComponent.font = Font("Latin");
+                tool.ActivateTool();
+                Assert.Equal(font == null ? new[] { null, korean, fields[2].textComponent.font } : new[] { hudFont, korean, hudFont },
+                    Array.ConvertAll(fields, field => field.textComponent.font));
+            }
+        }
+
+        // A label under a root object of the named scene.
+        static TextMeshProUGUI Label(string scene, string root, string name, string text)
+        {
+            return Text(name, text, new GameObject(root) { scene = new Scene(scene) });
+        }
+
+        [Fact]
+        public void SceneTextIsKoreanWhenItsSceneLoads()
+        {
+            TMP_FontAsset hudFont = Font("HUD");
+            Hud(hudFont);
+            TextMeshProUGUI warning = Label("Level2Flow", "ShipWarningDisplay", "Warning", "!!!WARNING!!!");
+            SceneManager.LoadScene("Level2Flow");
+            Assert.Equal("!!!경고!!!", warning.text);
+            Assert.Same(hudFont, warning.font);
+        }
+
+        [Fact]
+        public void SceneTextRulesPickTheTableByRootSceneAndLabelName()
+        {
+            Hud(Font("HUD"));
+            LocalizationApi.StatusText["DOOR POWER:"] = "문 전원:";
+            TextMeshProUGUI[] labels = {
+                Label("Level2Flow", "ShipWarningDisplay", "Status", "Autopilot status: nominal"),
+                Label("OldredScene", "Cube.002", "LogText1", "UNABLE TO START.\r\nPLEASE FIX ISSUES\nPress any key"),
+                Label("OldredScene", "Cube.002", "Screen", "UNABLE TO START."),
+                Label("OtherScene", "Cube.002", "LogText1", "UNABLE TO START."),
+                Label("BerunahScene", "Cutscenestuff", "Line", "I was there"),
+                Label("EmpraScene", "Cutscenestuff", "LowO2Warning", "ALERT!"),
+                Label("EmpraScene", "Cutscenestuff", "Line", "ALERT!"),
+                Label("SpecialPlaceScene", "Environment", "doorHydraulics", "DOOR POWER:"),
+                Label("SpecialPlaceScene", "Environment", "Door", "DOOR POWER:") };
+            foreach (string scene in new[] { "Level2Flow", "OldredScene", "OtherScene", "BerunahScene", "EmpraScene", "SpecialPlaceScene" })
+                SceneManager.LoadScene(scene);
+            Assert.Equal(new[] { "Autopilot status: nominal", "UNABLE TO START.\r\n문제를 해결하십시오.\nPress any key", "UNABLE TO START.", "UNABLE TO START.",
+                "나는 거기에 있었다", "경고!", "ALERT!", "문 전원:", "DOOR POWER:" }, Array.ConvertAll(labels, label => label.text));
+        }
+
+        [Fact]
+        public void OnDestroyStopsTranslatingLoadedScenes()
+        {
+            TextMeshProUGUI alert = Label("EmpraScene", "Cutscenestuff", "LowO2Warning", "ALERT!");
+            UnityEngine.Object.Destroy(fixture.Plugin);
+            try
+            {
+                SceneManager.LoadScene("EmpraScene");
+                Assert.Equal("ALERT!", alert.text);
+            }
+            finally
+            {
+                // The plug-in's patches stay for the process; the other tests still need its scene handler.
+                SceneManager.sceneLoaded += (Action<Scene, LoadSceneMode>)Delegate.CreateDelegate(typeof(Action<Scene, LoadSceneMode>),
+                    typeof(ScrapDisplayPlugin).GetMethod("TranslateWesleySceneText", BindingFlags.NonPublic | BindingFlags.Static));
+            }
+        }
     }
 }
