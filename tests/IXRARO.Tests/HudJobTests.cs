@@ -17,7 +17,7 @@ namespace IXRARO.Tests
 
         public HudJobTests(PluginFixture fixture) { }
 
-        static HUDManager Hud()
+        internal static HUDManager Hud()
         {
             HUDManager hud = HUDManager.Instance = new GameObject("HUD").AddComponent<HUDManager>();
             hud.controlTipLines = new[] { Text(), Text(), Text() };
@@ -56,7 +56,7 @@ namespace IXRARO.Tests
         }
 
         // A terminal holding the game's logs by id, with a new round, and no custom logs yet.
-        static Terminal Logs(params string[] titles)
+        internal static Terminal Logs(params string[] titles)
         {
             StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
             CustomStoryLogs.CustomStoryLogs.RegisteredLogs.Clear();

@@ -22,14 +22,12 @@ namespace IXRARO.Tests
 
         public WesleyJobTests(PluginFixture fixture) { this.fixture = fixture; }
 
-        // A HUD whose planet header lends its font, with the tip panel; font null leaves it without a header.
+        // The HUD of the HUD jobs, whose planet header lends its font; font null leaves it without a header.
         static HUDManager Hud(TMP_FontAsset font)
         {
-            HUDManager hud = HUDManager.Instance = new GameObject("HUD").AddComponent<HUDManager>();
+            HUDManager hud = HudJobTests.Hud();
             hud.planetInfoHeaderText = font == null ? null : Text("Header");
             if (font != null) hud.planetInfoHeaderText.font = font;
-            hud.tipsPanelHeader = Text("Tip header");
-            hud.tipsPanelBody = Text("Tip body");
             return hud;
         }
 
@@ -52,12 +50,8 @@ namespace IXRARO.Tests
         // Wesley's logs registered with CustomStoryLogs, none unlocked, and a terminal that has started.
         static Terminal Logs(params CustomLogData[] logs)
         {
-            StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
-            CustomStoryLogs.CustomStoryLogs.RegisteredLogs.Clear();
-            CustomStoryLogs.CustomStoryLogs.UnlockedLogs.Clear();
+            Terminal terminal = HudJobTests.Logs();
             for (int index = 0; index < logs.Length; index++) CustomStoryLogs.CustomStoryLogs.RegisteredLogs[200 + index] = logs[index];
-            Terminal terminal = new GameObject("Terminal").AddComponent<Terminal>();
-            terminal.screenText = terminal.gameObject.AddComponent<TMP_InputField>();
             terminal.Start();
             return terminal;
         }
