@@ -4,23 +4,34 @@
  * answers for the names the plug-in registered, and calls each job's target with English text.
  */
 using System;
+using System.Collections;
+using AdvancedFeatures;
 using BepInEx;
 using BepInEx.Bootstrap;
 using BrutalCompanyMinus;
+using ButteryFixes.Patches.General;
 using CustomStoryLogs;
 using CustomStoryLogs.Tools;
 using GeneralImprovements.Items;
+using GeneralImprovements.Patches;
+using GeneralImprovements.Utilities;
 using InteractiveTerminalAPI.UI.Page;
 using InteractiveTerminalAPI.UI.Screen;
 using InteractiveTerminalAPI.Util;
 using IXRARO;
 using LCKP;
+using LethalHUD.CustomHUD.Refs;
+using LethalHUD.HUD;
+using LethalHUD.Misc;
 using LethalLevelLoader;
 using LethalSnapProject.Behaviour;
 using LethalLib.Modules;
 using MoreShipUpgrades.UI.Application;
 using MoreShipUpgrades.UI.TerminalNodes;
+using Poltergeist;
+using Poltergeist.GhostInteractibles;
 using ShipWindows.ShutterSwitch;
+using SpiderCocoon;
 using TerminalUtils.Nodes;
 using TerminalUtils.Patches;
 using TMPro;
@@ -35,6 +46,10 @@ public static class Program
         Console.OutputEncoding = System.Text.Encoding.UTF8;
         // CustomStoryLogs, a soft dependency of the plug-in, loads first.
         Chainloader.PluginInfos["Yorimor.CustomStoryLogs"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<CustomStoryLogs.CustomStoryLogs>() };
+        // LCKP, which the plug-in extends, holds its shared gameplay labels before the plug-in starts.
+        LocalizationApi.VanillaGameplayLabels["Dead"] = "사망";
+        LocalizationApi.VanillaGameplayLabels["{0} casualties: -{1}%\n({2} bodies recovered)"] = "사망자 {0}명: -{1}%\n(시신 {2}구 회수)";
+        LocalizationApi.VanillaGameplayLabels["Door hydraulics:"] = "문 유압:";
         PluginInfo info = new PluginInfo();
         Chainloader.PluginInfos["dravatia.ixraro"] = info;
         info.Instance = new GameObject("BepInEx_Manager").AddComponent<ScrapDisplayPlugin>();
@@ -46,6 +61,7 @@ public static class Program
         CallTerminalJobs();
         CallHudJobs();
         CallWesleyJobs();
+        CallModHudJobs();
 
         // The loader destroys the plug-in when the game quits: scenes loaded after that keep their text.
         GameObject empra = new GameObject("Cutscenestuff") { scene = new Scene("EmpraScene") };
@@ -348,6 +364,112 @@ public static class Program
             SceneManager.LoadScene(scene[0]);
             Show("Scene " + scene[0] + "/" + scene[1] + "/" + scene[2], scene[3], label.text);
         }
+    }
+
+    // Job 14: other mods' HUD text, rewritten by the patches that Awake put on their methods.
+    static void CallModHudJobs()
+    {
+        SpectatorCamController ghost = new GameObject("Ghost camera").AddComponent<SpectatorCamController>();
+        ghost.UpdateControlText();
+        Show("Ghost controls", "Next player\nPrevious player\nExit ghost mode", ghost.controlText);
+        ghost.TeleportToPlayer("Alice");
+        Show("Ghost teleport", "Teleported to Alice", ghost.messageText);
+        GhostDoor door = new GameObject("Ghost door").AddComponent<GhostDoor>();
+        foreach (int seconds in new[] { 0, 3 })
+        {
+            door.lockSeconds = seconds;
+            ghost.hovered = door;
+            ghost.LateUpdate();
+            Show("Ghost cursor", door.GetTipText(), ghost.tipText);
+        }
+        ghost.hovered = null;
+        ghost.LateUpdate();
+        Show("Ghost cursor on nothing", "", ghost.tipText);
+
+        PlayerHPDisplay health = new GameObject("LethalHUD health").AddComponent<PlayerHPDisplay>();
+        LHHealthBarRefs bar = new GameObject("LethalHUD health bar").AddComponent<LHHealthBarRefs>();
+        foreach (int value in new[] { 80, 0 })
+        {
+            health.UpdateNumber(value);
+            bar.UpdateHealthUI(value);
+            Show("LethalHUD health and bar at " + value, value > 0 ? value + " HP | Health" : "DEAD |  DEAD ", health.text + " | " + bar.label);
+        }
+        ScrapValueDisplay total = new GameObject("LethalHUD total").AddComponent<ScrapValueDisplay>();
+        total.UpdateInventoryTotal(120);
+        Show("LethalHUD inventory total", "Total: $120", total.text);
+        ClockController clock = new GameObject("LethalHUD clock").AddComponent<ClockController>();
+        clock.TryOverrideClock(true);
+        Show("LethalHUD clock in the ship", "In ship", clock.text);
+        StatsDisplay stats = new GameObject("LethalHUD stats").AddComponent<StatsDisplay>();
+        stats.UpdateStatsText(2);
+        Show("LethalHUD stats", "Deaths: 2", stats.text);
+        LootInfoManager loot = new GameObject("LethalHUD loot").AddComponent<LootInfoManager>();
+        IEnumerator popup = loot.DisplayCoroutine(35);
+        popup.MoveNext();
+        Show("LethalHUD loot pop-up", "Loot: $35", loot.text);
+
+        foreach (int value in new[] { 0, 250 })
+        {
+            HUDManagerPatch.scannedValue = value;
+            HUDManagerPatch.Update();
+            Show("GeneralImprovements scan total", value > 0 ? "Scanned: $" + value : "Nothing scanned", HUDManagerPatch.scrapText);
+        }
+        foreach (int value in new[] { 100, 30, 0 })
+            Show("GeneralImprovements health of " + value + "/100", value > 50 ? "Healthy" : value > 0 ? "Injured" : "Dead",
+                ObjectHelper.GetEntityHealthDescription(value, 100));
+
+        // LCKP holds the end-of-round report's labels and causes of death.
+        LocalizationApi.ReportLabels["Most Profitable"] = "최고 수익";
+        LocalizationApi.ReportLabels["Notes:\nThe laziest employee."] = "특이 사항:\n가장 게으른 직원.";
+        LocalizationApi.DeathReasons["Crushed"] = "압사";
+        GameObject endscreen = Endscreen.Container = new GameObject("Endscreen");
+        endscreen.SetActive(false);
+        string[] labels = { "Deceased", "Missing", "Most Profitable", "Sunny\\nday" };
+        foreach (string label in labels) Under<TextMeshProUGUI>(endscreen, label).text = label;
+        Transform[] rows = Array.ConvertAll(new[] { "Player notes", "Dead notes", "Missing notes" }, name => new GameObject(name).transform);
+        foreach (Transform row in rows) row.parent = endscreen.transform;
+        Endscreen.PlayerNoteContainer = rows[0];
+        Endscreen.DeadNoteContainer = rows[1];
+        Endscreen.MissingNoteContainer = rows[2];
+        EndOfGameStatUIElements report = new GameObject("Stats").AddComponent<EndOfGameStatUIElements>();
+        string[] notes = { "Notes:\nThe laziest employee.", "Notes:\nMost paranoid." };
+        report.playerNotesText = Array.ConvertAll(notes, note => Under<TextMeshProUGUI>(report.gameObject));
+        for (int index = 0; index < notes.Length; index++) report.playerNotesText[index].text = notes[index];
+        Endscreen.AddDeceasedNote(1, "Alice", "Crushed ");
+        Endscreen.AddDeceasedNote(2, "Bob", "Struck by lightning");
+        Endscreen.Open(report);
+        Show("End screen", string.Join(" | ", labels) + " | " + string.Join(" | ", notes) + " | Alice: Crushed  | Bob: Struck by lightning",
+            string.Join(" | ", Array.ConvertAll(endscreen.GetComponentsInChildren<TMP_Text>(true), label => label.text)));
+        TextMeshProUGUI heading = new GameObject("Endscreen heading").AddComponent<TextMeshProUGUI>();
+        IEnumerator menu = Endscreen.AnimateMenu(heading);
+        while (menu.MoveNext()) Show("End screen heading", "Loading report...", heading.text);
+        Show("End screen heading", "Performance Report", heading.text);
+
+        Cocoon cocoon = new Cocoon();
+        cocoon.UpdateRescue(12);
+        Show("Cocoon rescue", "Rescue in 12s", cocoon.rescueText);
+        SpiderPet pet = new SpiderPet();
+        pet.Rename("Fluffy");
+        Show("Pet spider", "Renamed to Fluffy | Fluffy (pet)", pet.status + " | " + pet.Label());
+        pet.Died();
+        Show("Pet spider died", "Dead", pet.status);
+        string[] tips = { "The host has Hung to Dry 1.12.3 and you have 1.12.0. Everyone in the lobby needs the same version.",
+            "Alice has an older Hung to Dry (before 1.12.0). Everyone in the lobby needs the same version.", "Unknown version." };
+        foreach (string tip in tips)
+        {
+            VersionCheck.Tip(tip);
+            Show("Hung to Dry version tip", tip, VersionCheck.lastTip);
+        }
+
+        HUDManagerPatches.HUDManager_Post_ApplyPenalty(2, 1, 40);
+        Show("ButteryFixes penalty", "2 casualties: -40%\n(1 bodies recovered)", HUDManagerPatches.penaltyText);
+
+        HangarShipDoor shipDoor = new GameObject("Ship door").AddComponent<HangarShipDoor>();
+        shipDoor.hydraulicsDisplay = new GameObject("Hydraulics display");
+        string[] hydraulics = { "Door hydraulics:", "100%" };
+        foreach (string label in hydraulics) Under<TextMeshProUGUI>(shipDoor.hydraulicsDisplay).text = label;
+        shipDoor.SetScreenDisplay();
+        Show("Ship door display", string.Join(" | ", hydraulics), string.Join(" | ", Array.ConvertAll(shipDoor.hydraulicsDisplay.GetComponentsInChildren<TMP_Text>(true), label => label.text)));
     }
 
     static void Show(string slot, object input, object output)
