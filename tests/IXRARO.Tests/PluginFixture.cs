@@ -27,6 +27,9 @@ namespace IXRARO.Tests
             {
                 // CustomStoryLogs, a soft dependency of the plug-in, loads first.
                 Chainloader.PluginInfos["Yorimor.CustomStoryLogs"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<CustomStoryLogs.CustomStoryLogs>() };
+                // LCKP, which the plug-in extends, holds its shared gameplay labels before the plug-in starts.
+                LCKP.LocalizationApi.VanillaGameplayLabels["Dead"] = "사망";
+                LCKP.LocalizationApi.VanillaGameplayLabels["{0} casualties: -{1}%\n({2} bodies recovered)"] = "사망자 {0}명: -{1}%\n(시신 {2}구 회수)";
                 PluginInfo info = new PluginInfo();
                 Chainloader.PluginInfos["dravatia.ixraro"] = info;
                 info.Instance = Plugin = new GameObject("BepInEx_Manager").AddComponent<ScrapDisplayPlugin>();
