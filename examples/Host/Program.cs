@@ -375,10 +375,10 @@ public static class Program
         ghost.TeleportToPlayer("Alice");
         Show("Ghost teleport", "Teleported to Alice", ghost.messageText);
         GhostDoor door = new GameObject("Ghost door").AddComponent<GhostDoor>();
+        ghost.hovered = door;
         foreach (int seconds in new[] { 0, 3 })
         {
             door.lockSeconds = seconds;
-            ghost.hovered = door;
             ghost.LateUpdate();
             Show("Ghost cursor", door.GetTipText(), ghost.tipText);
         }

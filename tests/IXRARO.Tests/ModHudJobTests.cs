@@ -75,22 +75,21 @@ namespace IXRARO.Tests
             IEnumerator popup = loot.DisplayCoroutine(35);
             popup.MoveNext();
             Assert.Equal(new[] { "사망", "합계: $120", "함선 안", "전리품: $35" }, new[] { health.text, total.text, clock.text, loot.text });
+            // The pop-up's blank text stays blank.
+            popup.MoveNext();
+            Assert.Equal("", loot.text);
         }
 
         // The mod's own table is read with the text as it is; LCKP's shared labels with the text
-        // trimmed; blank text stays.
+        // trimmed.
         [Fact]
-        public void ScopeReadsOwnTableRawSharedTableTrimmedAndKeepsBlankText()
+        public void ScopeReadsOwnTableRawAndSharedTableTrimmed()
         {
             StatsDisplay stats = new GameObject("Stats").AddComponent<StatsDisplay>();
             stats.UpdateStatsText(2);
             LHHealthBarRefs bar = new GameObject("Bar").AddComponent<LHHealthBarRefs>();
             bar.UpdateHealthUI(0);
-            LootInfoManager loot = new GameObject("Loot").AddComponent<LootInfoManager>();
-            IEnumerator popup = loot.DisplayCoroutine(35);
-            popup.MoveNext();
-            popup.MoveNext();
-            Assert.Equal(new[] { "사망 횟수: 2", "사망", "" }, new[] { stats.text, bar.label, loot.text });
+            Assert.Equal(new[] { "사망 횟수: 2", "사망" }, new[] { stats.text, bar.label });
         }
 
         [Fact]
