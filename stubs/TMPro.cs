@@ -28,6 +28,7 @@ namespace TMPro
     {
         public virtual string text { get; set; }
         public TMP_FontAsset font { get; set; }
+        public Material fontSharedMaterial { get; set; }
         public float fontSize { get; set; }
         public float fontSizeMin { get; set; }
         public float fontSizeMax { get; set; }
