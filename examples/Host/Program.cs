@@ -5,6 +5,8 @@
  */
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Text;
 using AdvancedFeatures;
 using BepInEx;
 using BepInEx.Bootstrap;
@@ -38,6 +40,15 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WesleysInteriorTools.Features;
+using Y4NGZCompany.Contracts;
+using Y4NGZCompany.Contracts._Shared;
+using Y4NGZCompany.Core.Compat;
+using Y4NGZCompany.Experience.UITheme;
+using Y4NGZCompany.Facility.Cameras;
+using Y4NGZCompany.Facility.Security;
+using Y4NGZCompany.Facility.Security.Drone;
+using Y4NGZCompany.Facility.Stash;
+using Y4NGZCompany.ShipSystems.Surveillance;
 
 public static class Program
 {
@@ -50,6 +61,9 @@ public static class Program
         LocalizationApi.VanillaGameplayLabels["Dead"] = "사망";
         LocalizationApi.VanillaGameplayLabels["{0} casualties: -{1}%\n({2} bodies recovered)"] = "사망자 {0}명: -{1}%\n(시신 {2}구 회수)";
         LocalizationApi.VanillaGameplayLabels["Door hydraulics:"] = "문 유압:";
+        // Contracted and LethalCCTV: the plug-in finds their types on these plug-ins' assembly.
+        Chainloader.PluginInfos["com.y4ngz.company"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<ContractedPlugin>() };
+        Chainloader.PluginInfos["com.y4ngz.company.lethalcctv"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<LethalCctvPlugin>() };
         PluginInfo info = new PluginInfo();
         Chainloader.PluginInfos["dravatia.ixraro"] = info;
         info.Instance = new GameObject("BepInEx_Manager").AddComponent<ScrapDisplayPlugin>();
@@ -62,6 +76,8 @@ public static class Program
         CallHudJobs();
         CallWesleyJobs();
         CallModHudJobs();
+        CallContractedJob();
+        CallCctvJob();
 
         // The loader destroys the plug-in when the game quits: scenes loaded after that keep their text.
         GameObject empra = new GameObject("Cutscenestuff") { scene = new Scene("EmpraScene") };
@@ -470,6 +486,175 @@ public static class Program
         foreach (string label in hydraulics) Under<TextMeshProUGUI>(shipDoor.hydraulicsDisplay).text = label;
         shipDoor.SetScreenDisplay();
         Show("Ship door display", string.Join(" | ", hydraulics), string.Join(" | ", Array.ConvertAll(shipDoor.hydraulicsDisplay.GetComponentsInChildren<TMP_Text>(true), label => label.text)));
+    }
+
+    // Job 15: Contracted's ship monitor, HUD card and rows, terminal catalogue and planet info, and its report.
+    static void CallContractedJob()
+    {
+        TMP_FontAsset korean = new TMP_FontAsset { name = "Korean HUD font" };
+        korean.characters.UnionWith("한계");
+        HUDManager.Instance.planetInfoHeaderText.font = korean;
+        LocalizationApi.terminalMoonNames["47 Gratar"] = "그라타르";
+        LocalizationApi.VanillaGameplayLabels["Landed"] = "착륙함";
+        LocalizationApi.WeatherLabels["Weather: Rainy"] = "날씨: 비";
+        Show("Contract monitor", "Gratar, Survive wave 3, Landed, Rainy, $300", MoonContractShipMonitorText.Build("Gratar", "Survive wave 3", "Landed", "Rainy", "$300"));
+        Show("Contract monitor (unknown status and weather)", "Gratar, Trap and contain 4 specimens, Waiting, Foggy", MoonContractShipMonitorText.Build("Gratar", "Trap and contain 4 specimens", "Waiting", "Foggy", "$120"));
+        MoonContractShipMonitor monitor = new GameObject("Contract monitor").AddComponent<MoonContractShipMonitor>();
+        foreach (string objective in new[] { "Load $120/$400 scrap into the chamber", null })
+        {
+            monitor.Refresh(objective);
+            Show("Contract monitor screen", objective, monitor.screen.text);
+        }
+
+        ContractHUDManager card = new GameObject("Contract HUD").AddComponent<ContractHUDManager>();
+        card.ApplyLiveTitle("Gratar");
+        card.ApplyObjectiveText("Optional objectives: 1 of 3 completed");
+        card.BuildStatusText(false);
+        card.RebuildSideText(120, 400);
+        Show("Contract HUD", "Contract · Gratar | Optional objectives: 1 of 3 completed | Status: In progress | COLLECTED: $120/$400",
+            card.title.text + " | " + card.objective.text + " | " + card.status.text + " | " + card.side.text + " (font " + card.title.font.name + ")");
+        IEnumerator typing = card.TypewriterText(card.objective, "Survive wave 2");
+        while (typing.MoveNext()) { }
+        Show("Contract HUD typed", "Survive wave 2", card.objective.text);
+        Show("Contract card", "Contract, day 3, Survive wave 3, In progress, Reward: $300",
+            ContractHudCardSource.Write("Contract", 3, 120, 400, 2, 0, 95, "Survive wave 3", "In progress", "Reward: $300"));
+        List<HudCheckRow> rows = new List<HudCheckRow> { ContractHudCardRows.Row("Objective", true) };
+        ContractHudCardRows.AppendLive(rows, "Survive wave 4");
+        foreach (HudCheckRow row in rows) Show("Contract card row", "Objective", row.Label + " / " + row.Value);
+
+        Show("Contract tag", "[Contract]", MoonContractCatalogueFormatter.FormatContractTag(true));
+        Show("Contract line", "Gratar, Survive wave 3, $300", MoonContractCatalogueFormatter.FormatContractLine("Gratar", "Survive wave 3", 300));
+        Show("Contracts command (none)", "", MoonContractCatalogueFormatter.FormatContractsCommand(new List<string>()));
+        foreach (string objective in new[] { "Survive wave 3", null })
+        {
+            string page = "GRATAR\nWeather: Rainy\n";
+            MoonContractTerminalTextPatch.AppendPlanetInfoContract(ref page, objective);
+            Show("Planet info contract", objective, page);
+        }
+
+        ContractPerformanceReportUi report = new GameObject("Contract report").AddComponent<ContractPerformanceReportUi>();
+        report.ApplyPrefabReport();
+        Show("Report title (recognised: " + ContractPerformanceReportUi.IsPerformanceReportTitleCandidate(report.title) + ")", "PERFORMANCE REPORT", report.title.text);
+        report.ShowStagedReport("SUCCESS");
+        Show("Report outcome (recognised: " + ContractPerformanceReportUi.IsContractTitle(report.title.text) + ")", "CONTRACT · SUCCESS", report.title.text);
+        report.ShowFooterTexts(450, "A");
+        Show("Report footer (amount read back: " + ContractPerformanceReportUi.NormalizeCollectedText(report.collected.text) + ")", "COLLECTED: $450 | GRADE: A", report.collected.text + " | " + report.grade.text);
+        List<HudRoundEndFooterCell> cells = new List<HudRoundEndFooterCell>();
+        ContractPerformanceReportUi.FillRoundEndFooterCells(cells, 450, "A");
+        foreach (HudRoundEndFooterCell cell in cells) Show("Report footer cell", cell.Caption, cell.Caption + " " + cell.Value);
+        report.reportFont = new TMP_FontAsset { name = "Report font" };
+        report.ApplyReportFont(report.grade);
+        Show("Report font", "Report font", report.grade.font.name);
+    }
+
+    // Job 16: LethalCCTV's monitors and controls, store row, mainframe terminal, facility scan nodes, stash keypads and vault.
+    static void CallCctvJob()
+    {
+        Show("CCTV product", "CCTV Terminal", LocalizationApi.TranslatedName(new Item { itemName = "CCTV Terminal" }));
+        Show("CCTV note tips (registered)", "Read note, Drop", string.Join(", ", CCTVStickyNoteItem.ItemProperties.toolTips));
+        Show("CCTV note scan (registered)", "Sticky note", CCTVStickyNoteItem.Prefab.GetComponent<ScanNodeProperties>().headerText);
+        Show("CCTV controls", "CCTV controls ...", CCTVFocusControlsOverlay.BuildText());
+        CCTVFocusControlsOverlay overlay = new GameObject("CCTV overlay").AddComponent<CCTVFocusControlsOverlay>();
+        foreach (string text in new[] { "SIGNAL LOST - CAM 2", "RISK B", "Not a status" })
+        {
+            overlay.SetText(text);
+            Show("CCTV overlay", text, overlay.label.text + " (font " + overlay.label.font?.name + ")");
+        }
+        CCTVVanillaMonitorDisplay display = new GameObject("CCTV display").AddComponent<CCTVVanillaMonitorDisplay>();
+        display.CreateLeftSignalLostPlate();
+        Show("CCTV signal-lost plate (matched: " + display.SignalLostTextMatches(display.left.text) + ")", "SIGNAL LOST - CAM 1", display.left.text);
+        display.target = "Alice";
+        display.SyncRightMonitor();
+        display.SetCctvModeActive(false);
+        Show("CCTV radar and mode", "RADAR / Alice | Ship monitor", display.right.text + " | " + display.mode);
+        CCTVVanillaMonitorButtons buttons = new GameObject("CCTV buttons").AddComponent<CCTVVanillaMonitorButtons>();
+        buttons.RefreshHoverTips();
+        Show("CCTV monitor buttons", "Next camera | Previous camera", buttons.nextTip + " | " + buttons.previousTip);
+        CCTVTerminalUnlockable.AnnounceVanillaStoreInstall();
+        Show("CCTV install tip", "CCTV Terminal / Installed", HUDManager.Instance.tipsPanelHeader.text + " / " + HUDManager.Instance.tipsPanelBody.text);
+        ScanNodeProperties access = CCTVAccessButton.BuildScanNode(new GameObject("CCTV access button"));
+        Show("CCTV access scan", "CCTV Terminal / Ship surveillance", access.headerText + " / " + access.subText);
+        foreach (bool installed in new[] { true, false })
+            Show("CCTV store row (installed " + installed + ")", "* CCTV 단말기  가격: $300",
+                VanillaStoreRows.Apply("함선 설비:\n* CCTV 단말기  가격: $300\n", "* CCTV 단말기  가격: $300", installed));
+
+        QuadMonitor quad = new GameObject("CCTV quad").AddComponent<QuadMonitor>();
+        quad.UpdatePageIndicator(2, 3);
+        TMP_Text chrome = QuadMonitor.CreateFocusChromeText(quad.gameObject, "Title", "CCTV controls", 0, 0, 200, 40, 18, new TMP_FontAsset { name = "Latin font" }, null);
+        Show("CCTV page and chrome", "PAGE 2/3 | CCTV controls", quad.page.text + " | " + chrome.text + " (font " + chrome.font.name + ")");
+        MonitorFocus focus = new GameObject("CCTV focus").AddComponent<MonitorFocus>();
+        Show("CCTV feed label (none)", "NO FEED", focus.GetActiveFeedLabel());
+        foreach (string command in new[] { "exit", "dance" })
+        {
+            focus.TryExecuteCommand(command, out string reply);
+            Show("CCTV command", command, reply);
+        }
+        Show("CCTV objective markers", "BREAKER 2, Survive wave 3, SURVEY",
+            string.Join(", ", CctvTargetCache.CollectObjectiveMarkers(new object[] { new { Label = "BREAKER 2" }, new { Label = "Survive wave 3" }, new { Label = "SURVEY" } })));
+        TMP_Text radar = new GameObject("CCTV radar label").AddComponent<TextMeshProUGUI>();
+        VanillaRadarFeed.DrawStyledLabel(radar, "alice");
+        Show("CCTV radar label", "alice", radar.text);
+
+        MainframeTerminalPages pages = new GameObject("Mainframe").AddComponent<MainframeTerminalPages>();
+        pages.flow.ResultText = "> ABCD 3/5 correct.";
+        pages.flow.Notice = "STASHES OPENED 3";
+        pages.Render();
+        TMP_InputField field = pages.GetComponent<TMP_InputField>();
+        Show("Mainframe page", "COMPANY MAINFRAME ...", field.text + " (font " + field.textComponent.font.name + ")");
+        pages.flow.Locked = true;
+        pages.Render();
+        Show("Mainframe page (locked)", "COMPANY MAINFRAME\nACCESS LOCKED ...", field.text);
+        StringBuilder codes = new StringBuilder();
+        MainframeTerminalScreens.AppendCodes(codes, new MainframeTerminalFlow { Codes = { "NEED 2 MORE", "TOTAL VALUE $450", "1234" } });
+        Show("Mainframe codes", "NEED 2 MORE, TOTAL VALUE $450, 1234", codes.ToString());
+        Show("Mainframe PA line", "PA SYSTEM ONLINE", MainframeTerminalScreens.PaStatusLine(true));
+        MainframeInteractionController controller = new GameObject("Mainframe console").AddComponent<MainframeInteractionController>();
+        controller.Activate();
+        Show("Mainframe prompt", "Access mainframe | Mainframe active", controller.CurrentPrompt() + " | " + controller.status);
+        CctvPlanetCardSession session = new CctvPlanetCardSession();
+        session.Refresh(3);
+        MainframeProtocolDirector.Announce(true);
+        Show("Security card and announcement", "SECURITY CAMERAS | MAINFRAME / Lockdown engaged",
+            session.header + " | " + HUDManager.Instance.tipsPanelHeader.text + " / " + HUDManager.Instance.tipsPanelBody.text);
+        SecurityMarkHud mark = new GameObject("Security mark").AddComponent<SecurityMarkHud>();
+        mark.seconds = 3.5f;
+        mark.LateUpdate();
+        Show("Security mark", "MARKED 3.5s", mark.label.text);
+
+        CCTVCamera camera = new GameObject("Security camera").AddComponent<CCTVCamera>();
+        camera.EnsureCameraScanNode();
+        camera.UpdateCameraScanNodeStatus(false);
+        GameObject drone = new GameObject("Security drone");
+        SecurityDroneAssets.AddDroneScanNode(drone);
+        Show("Camera and drone scans", "Security camera / Offline | Security drone / Hostile", camera.scanNode.headerText + " / " + camera.scanNode.subText +
+            " | " + drone.GetComponent<ScanNodeProperties>().headerText + " / " + drone.GetComponent<ScanNodeProperties>().subText);
+        CompanyStashController stash = new GameObject("Company stash").AddComponent<CompanyStashController>();
+        stash.EnsureScanNodes(2);
+        stash.UpdateLockerScanNode(1, true);
+        stash.keypadEnabled = true;
+        Show("Stash lockers and keypad", "Company stash / Locked, Opened | Press [5] | Keypad disabled", stash.lockers[0].headerText + " / " + stash.lockers[0].subText + ", " +
+            stash.lockers[1].subText + " | " + stash.GetKeypadButtonTip("5") + " | " + stash.GetKeypadDisabledTip());
+        CompanyStashKeypadInteractor keypad = new GameObject("Stash keypad").AddComponent<CompanyStashKeypadInteractor>();
+        foreach (string code in new[] { "12", "1234" })
+        {
+            keypad.SetDisplayText(code);
+            Show("Stash keypad display", code, keypad.display.text);
+        }
+        Show("Stash keypad button", "Press [Enter]", keypad.ButtonLabel("Enter"));
+        CompanyStashKeypadButton button = new GameObject("Stash button").AddComponent<CompanyStashKeypadButton>();
+        button.RefreshState();
+        VaultInteractor vault = new GameObject("Vault").AddComponent<VaultInteractor>();
+        vault.SetControlPromptVisible(true);
+        Show("Stash button and vault prompt", "Keypad disabled | Open vault", button.hoverTip + " | " + vault.prompt);
+        VaultKeypadOverlay overlayKeypad = new GameObject("Vault keypad").AddComponent<VaultKeypadOverlay>();
+        overlayKeypad.Open();
+        Show("Vault keypad", "VAULT KEYPAD | ENTER CODE | CLEAR, ENTER", overlayKeypad.title + " | " + overlayKeypad.display.text + " | " + overlayKeypad.buttons[4].text + ", " + overlayKeypad.buttons[5].text);
+        foreach (int digit in new[] { 1, 2, 3, 4 }) overlayKeypad.OnDigitPressed(digit);
+        overlayKeypad.OnSubmitPressed();
+        Show("Vault code 1234", "ACCESS GRANTED", overlayKeypad.display.text);
+        overlayKeypad.OnClearPressed();
+        overlayKeypad.OnSubmitPressed();
+        Show("Vault empty code", "ACCESS DENIED", overlayKeypad.display.text);
     }
 
     static void Show(string slot, object input, object output)
