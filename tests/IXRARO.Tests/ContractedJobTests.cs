@@ -15,16 +15,6 @@ namespace IXRARO.Tests
     {
         public ContractedJobTests(PluginFixture fixture) { }
 
-        // A HUD whose planet header font, which the plug-in borrows for Korean labels, holds these characters.
-        internal static TMP_FontAsset HudFont(string characters)
-        {
-            TMP_FontAsset font = new TMP_FontAsset { name = "HUD font", material = new Material() };
-            font.characters.UnionWith(characters);
-            HudJobTests.Hud().planetInfoHeaderText = new GameObject("Header").AddComponent<TextMeshProUGUI>();
-            HUDManager.Instance.planetInfoHeaderText.font = font;
-            return font;
-        }
-
         [Fact]
         public void ContractMonitorHudAndCatalogueAreShownInKorean()
         {
@@ -117,7 +107,8 @@ namespace IXRARO.Tests
         [Fact]
         public void KoreanLabelsBorrowTheHudFontOnlyWhenTheirOwnLacksHangul()
         {
-            TMP_FontAsset hud = HudFont("한");
+            TMP_FontAsset hud = WesleyJobTests.Font("HUD", "한");
+            WesleyJobTests.Hud(hud);
             ContractHUDManager card = new GameObject("Contract HUD").AddComponent<ContractHUDManager>();
             TMP_FontAsset latin = new TMP_FontAsset();
             card.title.font = card.side.font = latin;
@@ -130,7 +121,7 @@ namespace IXRARO.Tests
             report.reportFont.characters.Add('한');
             report.ApplyReportFont(report.grade);
             Assert.Same(report.reportFont, report.grade.font);
-            HudFont("");
+            WesleyJobTests.Hud(WesleyJobTests.Font("HUD"));
             card.title.font = latin;
             card.ApplyLiveTitle("Gratar");
             Assert.Same(latin, card.title.font);

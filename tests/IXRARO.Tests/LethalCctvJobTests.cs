@@ -101,7 +101,9 @@ namespace IXRARO.Tests
         [Fact]
         public void KoreanChromeRadarAndMainframeTextBorrowTheHudFont()
         {
-            TMP_FontAsset hud = ContractedJobTests.HudFont("한"), latin = new TMP_FontAsset();
+            TMP_FontAsset hud = WesleyJobTests.Font("HUD", "한"), latin = new TMP_FontAsset();
+            hud.material = new Material();
+            WesleyJobTests.Hud(hud);
             Material material = new Material();
             TMP_Text chrome = QuadMonitor.CreateFocusChromeText(new GameObject("Quad"), "Title", "CCTV controls", 0, 0, 1, 1, 12, latin, material);
             Assert.Equal(("CCTV 조작", hud, hud.material), (chrome.text, chrome.font, chrome.fontSharedMaterial));

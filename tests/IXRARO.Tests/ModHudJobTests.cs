@@ -210,8 +210,7 @@ namespace IXRARO.Tests
         {
             LocalizationApi.VanillaGameplayLabels["Door hydraulics:"] = "문 유압:";
             TMP_FontAsset font = new TMP_FontAsset { name = "HUD font" };
-            HudJobTests.Hud().planetInfoHeaderText = new GameObject("Header").AddComponent<TextMeshProUGUI>();
-            HUDManager.Instance.planetInfoHeaderText.font = font;
+            WesleyJobTests.Hud(font);
             HangarShipDoor door = new GameObject("Ship door").AddComponent<HangarShipDoor>();
             door.hydraulicsDisplay = new GameObject("Display");
             TextMeshProUGUI title = Label(door.hydraulicsDisplay, "Door hydraulics:"), power = Label(door.hydraulicsDisplay, "100%");

@@ -23,7 +23,7 @@ namespace IXRARO.Tests
         public WesleyJobTests(PluginFixture fixture) { this.fixture = fixture; }
 
         // The HUD of the HUD jobs, whose planet header lends its font; font null leaves it without a header.
-        static HUDManager Hud(TMP_FontAsset font)
+        internal static HUDManager Hud(TMP_FontAsset font)
         {
             HUDManager hud = HudJobTests.Hud();
             hud.planetInfoHeaderText = font == null ? null : Text("Header");
@@ -40,7 +40,7 @@ namespace IXRARO.Tests
             return label;
         }
 
-        static TMP_FontAsset Font(string name, string characters = "")
+        internal static TMP_FontAsset Font(string name, string characters = "")
         {
             TMP_FontAsset font = new TMP_FontAsset { name = name };
             font.characters.UnionWith(characters);
