@@ -19,6 +19,18 @@ namespace Y4NGZCompany.ShipSystems.Surveillance
         private void Awake() { CCTVStickyNoteItem.Register(); }
     }
 
+    // The scan node that the mod adds to an object; each caller passes its own header and subtext.
+    internal static class ScanNodes
+    {
+        internal static ScanNodeProperties Add(GameObject owner, string header, string sub)
+        {
+            ScanNodeProperties node = owner.AddComponent<ScanNodeProperties>();
+            node.headerText = header;
+            node.subText = sub;
+            return node;
+        }
+    }
+
     public class CCTVFocusControlsOverlay : MonoBehaviour
     {
         public TMP_Text label;
@@ -51,10 +63,7 @@ namespace Y4NGZCompany.ShipSystems.Surveillance
     {
         public static ScanNodeProperties BuildScanNode(GameObject owner)
         {
-            ScanNodeProperties node = owner.AddComponent<ScanNodeProperties>();
-            node.headerText = "CCTV Terminal";
-            node.subText = "Ship surveillance";
-            return node;
+            return ScanNodes.Add(owner, "CCTV Terminal", "Ship surveillance");
         }
     }
 
@@ -78,10 +87,7 @@ namespace Y4NGZCompany.ShipSystems.Surveillance
 
         public static ScanNodeProperties BuildScanNode(GameObject owner)
         {
-            ScanNodeProperties node = owner.AddComponent<ScanNodeProperties>();
-            node.headerText = "Sticky note";
-            node.subText = "Camera codes";
-            return node;
+            return ScanNodes.Add(owner, "Sticky note", "Camera codes");
         }
     }
 
@@ -312,10 +318,7 @@ namespace Y4NGZCompany.Facility.Cameras
 
         public void EnsureCameraScanNode()
         {
-            if (scanNode != null) return;
-            scanNode = gameObject.AddComponent<ScanNodeProperties>();
-            scanNode.headerText = "Security camera";
-            scanNode.subText = "Online";
+            if (scanNode == null) scanNode = ScanNodes.Add(gameObject, "Security camera", "Online");
         }
 
         public void UpdateCameraScanNodeStatus(bool online) { scanNode.subText = online ? "Online" : "Offline"; }
@@ -328,9 +331,7 @@ namespace Y4NGZCompany.Facility.Security.Drone
     {
         public static void AddDroneScanNode(GameObject drone)
         {
-            ScanNodeProperties node = drone.AddComponent<ScanNodeProperties>();
-            node.headerText = "Security drone";
-            node.subText = "Hostile";
+            ScanNodes.Add(drone, "Security drone", "Hostile");
         }
     }
 }
@@ -345,13 +346,7 @@ namespace Y4NGZCompany.Facility.Stash
 
         public void EnsureScanNodes(int count)
         {
-            while (lockers.Count < count)
-            {
-                ScanNodeProperties node = gameObject.AddComponent<ScanNodeProperties>();
-                node.headerText = "Company stash";
-                node.subText = "Locked";
-                lockers.Add(node);
-            }
+            while (lockers.Count < count) lockers.Add(ScanNodes.Add(gameObject, "Company stash", "Locked"));
         }
 
         public void UpdateLockerScanNode(int index, bool open) { lockers[index].subText = open ? "Opened" : "Locked"; }
