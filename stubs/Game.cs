@@ -144,6 +144,20 @@ public class HUDManager : NetworkBehaviour
     }
 
     public void HideHUD(bool hide) { }
+
+    // Gives each dead player without one a spectator box, stacked 70 units below the last.
+    public void UpdateBoxesSpectateUI()
+    {
+        foreach (PlayerControllerB player in StartOfRound.Instance.allPlayerScripts)
+        {
+            if (!player.isPlayerDead || spectatingPlayerBoxes.ContainsValue(player)) continue;
+            Animator box = new GameObject("Spectate box: " + player.playerUsername, typeof(RectTransform)).AddComponent<Animator>();
+            yOffsetAmount -= 70f;
+            ((RectTransform)box.transform).anchoredPosition = new Vector2(0f, yOffsetAmount);
+            spectatingPlayerBoxes.Add(box, player);
+            boxesAdded++;
+        }
+    }
 }
 
 public class SelectableLevel : ScriptableObject

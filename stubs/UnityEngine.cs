@@ -213,6 +213,16 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool forceRenderingOff { get; set; }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
+
+        // Drawn by a camera when it is on, not forced off or shadow-only, active up its parents,
+        // and on a layer in the camera's culling mask.
+        internal bool DrawnBy(Camera camera)
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+                if (!t.gameObject.activeSelf) return false;
+            return enabled && !forceRenderingOff && shadowCastingMode != Rendering.ShadowCastingMode.ShadowsOnly
+                && (camera.cullingMask & (1 << gameObject.layer)) != 0;
+        }
     }
 
     public class SkinnedMeshRenderer : Renderer { }
@@ -357,5 +367,21 @@ namespace UnityEngine.Rendering
         public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
         public static event Action<ScriptableRenderContext, Camera[]> beginFrameRendering;
         public static event Action<ScriptableRenderContext, Camera> endCameraRendering;
+
+        // The host renders a frame: the pipeline's events fire as in Unity, and each camera draws
+        // the renderers it can see; the names each camera drew are returned in camera order.
+        public static List<string>[] RenderFrame(params Camera[] cameras)
+        {
+            ScriptableRenderContext context = new ScriptableRenderContext();
+            beginFrameRendering?.Invoke(context, cameras);
+            List<string>[] drawn = new List<string>[cameras.Length];
+            for (int i = 0; i < cameras.Length; i++)
+            {
+                beginCameraRendering?.Invoke(context, cameras[i]);
+                drawn[i] = Object.FindObjectsOfType<Renderer>(true).Where(r => r.DrawnBy(cameras[i])).Select(r => r.name).ToList();
+                endCameraRendering?.Invoke(context, cameras[i]);
+            }
+            return drawn;
+        }
     }
 }

@@ -6,17 +6,21 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using AdvancedFeatures;
+using AtmosphericOverhaul;
 using BepInEx;
 using BepInEx.Bootstrap;
 using BrutalCompanyMinus;
 using ButteryFixes.Patches.General;
 using CustomStoryLogs;
 using CustomStoryLogs.Tools;
+using GameNetcodeStuff;
 using GeneralImprovements.Items;
 using GeneralImprovements.Patches;
 using GeneralImprovements.Utilities;
+using Imperium.Core.Lifecycle;
 using InteractiveTerminalAPI.UI.Page;
 using InteractiveTerminalAPI.UI.Screen;
 using InteractiveTerminalAPI.Util;
@@ -28,6 +32,7 @@ using LethalHUD.Misc;
 using LethalLevelLoader;
 using LethalSnapProject.Behaviour;
 using LethalLib.Modules;
+using MoreCompany.Cosmetics;
 using MoreShipUpgrades.UI.Application;
 using MoreShipUpgrades.UI.TerminalNodes;
 using Poltergeist;
@@ -38,7 +43,10 @@ using TerminalUtils.Nodes;
 using TerminalUtils.Patches;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UsualScrap.Behaviors;
 using WesleysInteriorTools.Features;
 using Y4NGZCompany.Contracts;
 using Y4NGZCompany.Contracts._Shared;
@@ -64,6 +72,8 @@ public static class Program
         // Contracted and LethalCCTV: the plug-in finds their types on these plug-ins' assembly.
         Chainloader.PluginInfos["com.y4ngz.company"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<ContractedPlugin>() };
         Chainloader.PluginInfos["com.y4ngz.company.lethalcctv"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<LethalCctvPlugin>() };
+        // GeneralImprovements is loaded, so Awake turns on its internal ship camera fix.
+        Chainloader.PluginInfos["ShaosilGaming.GeneralImprovements"] = new PluginInfo();
         PluginInfo info = new PluginInfo();
         Chainloader.PluginInfos["dravatia.ixraro"] = info;
         info.Instance = new GameObject("BepInEx_Manager").AddComponent<ScrapDisplayPlugin>();
@@ -78,6 +88,7 @@ public static class Program
         CallModHudJobs();
         CallContractedJob();
         CallCctvJob();
+        CallFixJobs();
 
         // The loader destroys the plug-in when the game quits: scenes loaded after that keep their text.
         GameObject empra = new GameObject("Cutscenestuff") { scene = new Scene("EmpraScene") };
@@ -655,6 +666,104 @@ public static class Program
         overlayKeypad.OnClearPressed();
         overlayKeypad.OnSubmitPressed();
         Show("Vault empty code", "ACCESS DENIED", overlayKeypad.display.text);
+    }
+
+    // The compatibility fixes: each shows the state that it changes, before and after.
+    static void CallFixJobs()
+    {
+        StartOfRound round = StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
+        round.allPlayerScripts = new[] { "Alex", "Bea", "Cai", "Dee" }.Select(name => new GameObject(name).AddComponent<PlayerControllerB>()).ToArray();
+        foreach (PlayerControllerB player in round.allPlayerScripts) { player.playerUsername = player.name; player.isPlayerControlled = true; }
+        PlayerControllerB local = round.allPlayerScripts[0];
+        GameNetworkManager.Instance = new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>();
+        GameNetworkManager.Instance.localPlayerController = local;
+
+        // Atmospheric Overhaul gives the gameplay camera back when the window is focused again; a
+        // dead player's camera (off while spectating) stays off.
+        local.gameplayCamera = Under<Camera>(local.gameObject, "MainCamera");
+        AtmosphereAndFX atmosphere = new GameObject("Atmosphere").AddComponent<AtmosphereAndFX>();
+        foreach (bool dead in new[] { false, true })
+        {
+            local.isPlayerDead = dead;
+            atmosphere.windowFocused = false;
+            atmosphere.ThrottleWhenUnfocused(HUDManager.Instance);
+            string unfocused = "camera " + (local.gameplayCamera.enabled ? "on" : "off");
+            atmosphere.windowFocused = true;
+            atmosphere.ThrottleWhenUnfocused(HUDManager.Instance);
+            Show("Window focused again (" + (dead ? "dead" : "living") + " player)", unfocused, "camera " + (local.gameplayCamera.enabled ? "on" : "off"));
+        }
+        local.isPlayerDead = false;
+
+        // GeneralImprovements' internal ship camera: the local body (a shadow in first person, on
+        // layer 23, which no camera draws) and the MoreCompany hat show on that camera alone.
+        GameObject model = new GameObject("ScavengerModel");
+        model.transform.parent = local.transform;
+        local.thisPlayerModel = Under<SkinnedMeshRenderer>(model, "Body");
+        local.thisPlayerModel.gameObject.layer = 23;
+        local.thisPlayerModel.shadowCastingMode = ShadowCastingMode.ShadowsOnly;
+        CosmeticApplication cosmetics = Under<CosmeticApplication>(model, "metarig");
+        Renderer hat = Under<Renderer>(cosmetics.gameObject, "Hat");
+        hat.gameObject.SetActive(false);
+        cosmetics.spawnedCosmetics.Add(hat);
+        round.elevatorTransform = new GameObject("HangarShip").transform;
+        GameObject cameras = new GameObject("Cameras");
+        cameras.transform.parent = round.elevatorTransform;
+        Camera shipCamera = Under<Camera>(cameras, "ShipCamera");
+        shipCamera.cullingMask = local.gameplayCamera.cullingMask = ~(1 << 23);
+        List<string>[] drawn = RenderPipelineManager.RenderFrame(shipCamera, local.gameplayCamera);
+        Show("Ship camera draws", "nothing of the local player", string.Join(", ", drawn[0]));
+        Show("Gameplay camera draws", "nothing of the local player", string.Join(", ", drawn[1]));
+        Show("Body after the frame", "shadows only", "shadows " + local.thisPlayerModel.shadowCastingMode);
+        local.isPlayerDead = true;
+        drawn = RenderPipelineManager.RenderFrame(shipCamera, local.gameplayCamera);
+        Show("Ship camera draws (local player dead)", "Body, Hat", string.Join(", ", drawn[0].DefaultIfEmpty("nothing")) + "; hat " + (hat.gameObject.activeSelf ? "shown" : "hidden")
+            + " on layer " + hat.gameObject.layer + ", layer 23 " + ((shipCamera.cullingMask & 1 << 23) != 0 ? "in" : "out of") + " the mask");
+        local.isPlayerDead = false;
+
+        // UsualScrap's defibrillator revives Cai: the trace goes to the log, and Cai's spectator
+        // box leaves the HUD, the boxes below it moving up; a revive of a living player changes nothing.
+        HUDManager hud = HUDManager.Instance = new GameObject("HUD (spectators)").AddComponent<HUDManager>();
+        foreach (PlayerControllerB player in round.allPlayerScripts.Skip(1)) player.isPlayerDead = true;
+        hud.UpdateBoxesSpectateUI();
+        new GameObject("Body of Cai").AddComponent<DeadBodyInfo>().playerObjectId = 2;
+        DefibrillatorScript defibrillator = new GameObject("Defibrillator").AddComponent<DefibrillatorScript>();
+        defibrillator.IsOwner = true;
+        defibrillator.insertedBattery = new Battery { empty = true };
+        defibrillator.ChargeBatteries();
+        string before = SpectatorBoxes();
+        defibrillator.ItemActivate(true, true);
+        defibrillator.ItemActivate(true, false);
+        Show("Spectator boxes after Cai's revive", before, SpectatorBoxes());
+        defibrillator.RevivePlayer(0, new Vector3());
+        Show("Spectator boxes after a living player's revive", before, SpectatorBoxes());
+        round.allPlayerScripts[2].isPlayerDead = true;
+        hud.UpdateBoxesSpectateUI();
+        Show("Spectator boxes after Cai dies again", before, SpectatorBoxes());
+
+        // Imperium hides the cursor with the HUD; showing the HUD again brings it back, but only
+        // when Imperium hid it.
+        local.cursorTip = Under<TextMeshProUGUI>(local.gameObject, "CursorTip");
+        local.cursorIcon = Under<Image>(local.gameObject, "CursorIcon");
+        PlayerManager imperium = new PlayerManager();
+        imperium.ToggleHUD(true);
+        string hidden = Cursor(local);
+        imperium.ToggleHUD(false);
+        Show("Imperium shows the HUD again", hidden, Cursor(local));
+        local.cursorTip.gameObject.SetActive(false);
+        hud.HideHUD(false);
+        Show("The game shows its HUD (Imperium hid nothing)", "tip hidden, icon shown", Cursor(local));
+        StartOfRound.Instance = null;
+    }
+
+    static string SpectatorBoxes()
+    {
+        return string.Join(", ", UnityEngine.Object.FindObjectsOfType<Animator>(true).Where(box => box.name.StartsWith("Spectate box: "))
+            .Select(box => box.name.Substring(14) + " at " + ((RectTransform)box.transform).anchoredPosition.y));
+    }
+
+    static string Cursor(PlayerControllerB player)
+    {
+        return "tip " + (player.cursorTip.gameObject.activeSelf ? "shown" : "hidden") + ", icon " + (player.cursorIcon.gameObject.activeSelf ? "shown" : "hidden");
     }
 
     static void Show(string slot, object input, object output)
