@@ -15,9 +15,9 @@ namespace IXRARO.Tests
     {
         public ExtensionSlotTests(PluginFixture fixture) { }
 
-        static T Under<T>(GameObject parent) where T : Component
+        internal static T Under<T>(GameObject parent, string name = null) where T : Component
         {
-            GameObject child = new GameObject(parent.name + " part");
+            GameObject child = new GameObject(name ?? parent.name + " part");
             child.transform.parent = parent.transform;
             return child.AddComponent<T>();
         }

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using AtmosphericOverhaul;
+using BepInEx;
+using BepInEx.Bootstrap;
+using GameNetcodeStuff;
+using HarmonyLib;
+using Imperium.Core.Lifecycle;
+using MoreCompany.Cosmetics;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.UI;
+using UsualScrap.Behaviors;
+using Xunit;
+
+namespace IXRARO.Tests
+{
+    // Jobs 17, 18, 19 and 22: the camera, defibrillator and cursor fixes that Awake installed,
+    // each seen through the state that it changes.
+    [Collection("Plugin")]
+    public sealed class FixJobTests
+    {
+        readonly PluginFixture fixture;
+
+        public FixJobTests(PluginFixture fixture) { this.fixture = fixture; }
+
+        // A round of the named crew, alive and controlled, the first of them the local player.
+        internal static PlayerControllerB[] Crew(params string[] names)
+        {
+            StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
+            StartOfRound.Instance.allPlayerScripts = names.Select(name => new GameObject(name).AddComponent<PlayerControllerB>()).ToArray();
+            foreach (PlayerControllerB player in StartOfRound.Instance.allPlayerScripts)
+            {
+                player.playerUsername = player.name;
+                player.isPlayerControlled = true;
+            }
+            GameNetworkManager.Instance = new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>();
+            GameNetworkManager.Instance.localPlayerController = StartOfRound.Instance.allPlayerScripts[0];
+            return StartOfRound.Instance.allPlayerScripts;
+        }
+
+        static void EndRound()
+        {
+            StartOfRound.Instance = null;
+            GameNetworkManager.Instance = null;
+        }
+
+        [Fact]
+        public void RefocusedWindowTurnsOnlyALivingPlayersCameraBackOn()
+        {
+            PlayerControllerB local = Crew("Alex")[0];
+            try
+            {
+                local.gameplayCamera = new GameObject("MainCamera").AddComponent<Camera>();
+                AtmosphereAndFX atmosphere = new GameObject("Atmosphere").AddComponent<AtmosphereAndFX>();
+                List<bool> enabled = new List<bool>();
+                foreach (bool dead in new[] { false, true })
+                    foreach (bool focused in new[] { false, true })
+                    {
+                        local.isPlayerDead = dead;
+                        atmosphere.windowFocused = focused;
+                        atmosphere.ThrottleWhenUnfocused(null);
+                        enabled.Add(local.gameplayCamera.enabled);
+                    }
+                Assert.Equal(new[] { false, true, false, false }, enabled);
+            }
+            finally { EndRound(); }
+        }
+
+        // The local player's body, a shadow in first person on layer 23, with a MoreCompany hat
+        // that starts hidden; and the ship's interior camera, with the given culling mask.
+        internal static Camera ShipCamera(PlayerControllerB local, int mask, out Renderer hat)
+        {
+            GameObject model = new GameObject("ScavengerModel");
+            model.transform.parent = local.transform;
+            local.thisPlayerModel = ExtensionSlotTests.Under<SkinnedMeshRenderer>(model, "Body");
+            local.thisPlayerModel.gameObject.layer = 23;
+            local.thisPlayerModel.shadowCastingMode = ShadowCastingMode.ShadowsOnly;
+            CosmeticApplication cosmetics = ExtensionSlotTests.Under<CosmeticApplication>(model, "metarig");
+            hat = ExtensionSlotTests.Under<Renderer>(cosmetics.gameObject, "Hat");
+            hat.gameObject.SetActive(false);
+            cosmetics.spawnedCosmetics.Add(hat);
+            StartOfRound.Instance.elevatorTransform = new GameObject("HangarShip").transform;
+            GameObject cameras = new GameObject("Cameras");
+            cameras.transform.parent = StartOfRound.Instance.elevatorTransform;
+            Camera ship = ExtensionSlotTests.Under<Camera>(cameras, "ShipCamera");
+            ship.cullingMask = mask;
+            return ship;
+        }
+
+        [Fact]
+        public void ShipCameraDrawsTheLocalBodyAndCosmeticsAndNoOtherCameraDoes()
+        {
+            PlayerControllerB local = Crew("Alex")[0];
+            try
+            {
+                Camera ship = ShipCamera(local, ~(1 << 23), out Renderer hat);
+                Camera main = local.gameplayCamera = new GameObject("MainCamera").AddComponent<Camera>();
+                main.cullingMask = ~(1 << 23);
+                List<string>[] drawn = RenderPipelineManager.RenderFrame(main, ship);
+                Assert.DoesNotContain("Body", drawn[0]);
+                Assert.DoesNotContain("Hat", drawn[0]);
+                Assert.Contains("Body", drawn[1]);
+                Assert.Contains("Hat", drawn[1]);
+                Assert.Equal(ShadowCastingMode.ShadowsOnly, local.thisPlayerModel.shadowCastingMode);
+            }
+            finally { EndRound(); }
+        }
+
+        [Fact]
+        public void AFrameWithoutTheShipCameraOrADeadPlayerUndoesWhatTheFixChanged()
+        {
+            PlayerControllerB local = Crew("Alex")[0];
+            try
+            {
+                Camera ship = ShipCamera(local, ~(1 << 23), out Renderer hat);
+                RenderPipelineManager.RenderFrame(ship);
+                // Without the ship camera the hat goes back, and the layer added to its mask stays.
+                RenderPipelineManager.RenderFrame(new GameObject("MainCamera").AddComponent<Camera>());
+                Assert.Equal((false, 0, -1), (hat.gameObject.activeSelf, hat.gameObject.layer, ship.cullingMask));
+                RenderPipelineManager.RenderFrame(ship);
+                local.isPlayerDead = true;
+                Assert.DoesNotContain("Body", RenderPipelineManager.RenderFrame(ship)[0]);
+                Assert.Equal((false, 0, ~(1 << 23)), (hat.gameObject.activeSelf, hat.gameObject.layer, ship.cullingMask));
+
+                // A layer that the camera drew before the fix is still drawn after it.
+                local = Crew("Bea")[0];
+                ship = ShipCamera(local, -1, out hat);
+                RenderPipelineManager.RenderFrame(ship);
+                local.isPlayerDead = true;
+                RenderPipelineManager.RenderFrame(ship);
+                Assert.Equal(-1, ship.cullingMask);
+            }
+            finally { EndRound(); }
+        }
+
+        // What the plug-in logs while the action runs.
+        static string Logged(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try { action(); }
+            finally { Console.SetOut(console); }
+            return log.ToString();
+        }
+
+        [Fact]
+        public void AtmosphereIsLeftToTheSeparateCameraFixWhenItIsLoaded()
+        {
+            // Patched a second time, the camera call is no longer there and the installer logs that.
+            MethodInfo install = AccessTools.Method(typeof(ScrapDisplayPlugin), "PatchAtmosphericOverhaulCamera");
+            Chainloader.PluginInfos["dravatia.atmosphericcamerafix"] = new PluginInfo();
+            try
+            {
+                Assert.Equal("", Logged(() => install.Invoke(fixture.Plugin, new object[] { new Harmony("test.atmosphere") })));
+            }
+            finally { Chainloader.PluginInfos.Remove("dravatia.atmosphericcamerafix"); }
+        }
+    }
+}
