@@ -149,6 +149,128 @@ namespace IXRARO.Tests
             return log.ToString();
         }
 
+        static DefibrillatorScript Defibrillator(Battery battery)
+        {
+            DefibrillatorScript defibrillator = new GameObject("Defibrillator").AddComponent<DefibrillatorScript>();
+            defibrillator.IsOwner = true;
+            defibrillator.insertedBattery = battery;
+            return defibrillator;
+        }
+
+        // The crew's spectator boxes, top to bottom as the HUD made them, with their heights.
+        static string Boxes(PlayerControllerB[] crew)
+        {
+            return string.Join(", ", UnityEngine.Object.FindObjectsOfType<Animator>(true)
+                .Where(box => crew.Any(player => box.name == "Spectate box: " + player.playerUsername))
+                .Select(box => box.name.Substring(14) + " " + ((RectTransform)box.transform).anchoredPosition.y));
+        }
+
+        [Fact]
+        public void DefibrillatorRevivesAndTheRevivedPlayersSpectatorBoxLeavesTheStack()
+        {
+            PlayerControllerB[] crew = Crew("Alex", "Bea", "Cai", "Dee");
+            try
+            {
+                HUDManager hud = HudJobTests.Hud();
+                foreach (PlayerControllerB player in crew.Skip(1)) player.isPlayerDead = true;
+                hud.UpdateBoxesSpectateUI();
+                new GameObject("Body of Cai").AddComponent<DeadBodyInfo>().playerObjectId = 2;
+                DefibrillatorScript defibrillator = Defibrillator(new Battery { charge = 1f });
+                string log = Logged(() => { defibrillator.ItemActivate(true, true); defibrillator.ItemActivate(true, false); });
+                Assert.False(crew[2].isPlayerDead);
+                Assert.Equal("Bea -70, Dee -140", Boxes(crew));
+                crew[2].isPlayerDead = true;
+                hud.UpdateBoxesSpectateUI();
+                Assert.Equal("Bea -70, Dee -140, Cai -210", Boxes(crew));
+                Assert.Contains("candidate slot=2, dead=True", log);
+                Assert.Contains("sending revive request", log);
+                Assert.Contains("revive result dead=False, controlled=True", log);
+            }
+            finally { EndRound(); }
+        }
+
+        [Fact]
+        public void BoxesStayForALivingPlayerAndAHiddenBoxLeavesTheStackAsItIs()
+        {
+            PlayerControllerB[] crew = Crew("Eve", "Fay", "Gus", "Hal");
+            try
+            {
+                HUDManager hud = HudJobTests.Hud();
+                foreach (PlayerControllerB player in crew.Skip(1)) player.isPlayerDead = true;
+                hud.UpdateBoxesSpectateUI();
+                DefibrillatorScript defibrillator = Defibrillator(null);
+                defibrillator.RevivePlayer(0, new Vector3());
+                Assert.Equal("Fay -70, Gus -140, Hal -210", Boxes(crew));
+                UnityEngine.Object.FindObjectsOfType<Animator>(true).Single(box => box.name == "Spectate box: Gus").gameObject.SetActive(false);
+                defibrillator.RevivePlayer(2, new Vector3());
+                crew[2].isPlayerDead = true;
+                hud.UpdateBoxesSpectateUI();
+                Assert.Equal("Fay -70, Hal -210, Gus -280", Boxes(crew));
+            }
+            finally { EndRound(); }
+        }
+
+        [Fact]
+        public void OnlyTheOwnersInputIsTracedAndAMissingBatteryReadsNone()
+        {
+            DefibrillatorScript defibrillator = Defibrillator(null);
+            Assert.Contains("[UsualScrap Defib] press battery=none, uses=3, readying=True", Logged(() => defibrillator.ItemActivate(true, true)));
+            defibrillator.IsOwner = false;
+            Assert.DoesNotContain("release", Logged(() => defibrillator.ItemActivate(true, false)));
+        }
+
+        static string Cursor(PlayerControllerB player)
+        {
+            if (player.cursorTip == null)
+            {
+                player.cursorTip = new GameObject("CursorTip").AddComponent<TextMeshProUGUI>();
+                player.cursorIcon = new GameObject("CursorIcon").AddComponent<Image>();
+            }
+            return "tip " + (player.cursorTip.gameObject.activeSelf ? "shown" : "hidden") + ", icon " + (player.cursorIcon.gameObject.activeSelf ? "shown" : "hidden");
+        }
+
+        [Fact]
+        public void ImperiumShowingTheHudBringsBackTheCursorThatItHid()
+        {
+            PlayerControllerB local = Crew("Alex")[0];
+            try
+            {
+                HudJobTests.Hud();
+                Cursor(local);
+                PlayerManager imperium = new PlayerManager();
+                imperium.ToggleHUD(true);
+                Assert.Equal("tip hidden, icon hidden", Cursor(local));
+                imperium.ToggleHUD(false);
+                Assert.Equal("tip shown, icon shown", Cursor(local));
+            }
+            finally { EndRound(); }
+        }
+
+        [Fact]
+        public void TheCursorComesBackOnceAndOnlyToThePlayerWhoseHudImperiumHid()
+        {
+            PlayerControllerB[] crew = Crew("Alex", "Bea");
+            try
+            {
+                HUDManager hud = HudJobTests.Hud();
+                PlayerManager imperium = new PlayerManager();
+                Cursor(crew[0]);
+                crew[0].cursorTip.gameObject.SetActive(false);
+                hud.HideHUD(false);
+                Assert.Equal("tip hidden, icon shown", Cursor(crew[0]));
+                imperium.ToggleHUD(true);
+                hud.HideHUD(false);
+                crew[0].cursorTip.gameObject.SetActive(false);
+                hud.HideHUD(false);
+                Assert.Equal("tip hidden, icon shown", Cursor(crew[0]));
+                imperium.ToggleHUD(true);
+                GameNetworkManager.Instance.localPlayerController = crew[1];
+                hud.HideHUD(false);
+                Assert.Equal("tip hidden, icon hidden", Cursor(crew[0]));
+            }
+            finally { EndRound(); }
+        }
+
         [Fact]
         public void AtmosphereIsLeftToTheSeparateCameraFixWhenItIsLoaded()
         {

@@ -224,20 +224,27 @@ namespace IXRARO.Tests
         }
 
         [Fact]
-        public void OnDestroyStopsTranslatingLoadedScenes()
+        public void OnDestroyStopsTranslatingLoadedScenesAndTurnsTheShipCameraFixOff()
         {
             TextMeshProUGUI alert = Label("EmpraScene", "Cutscenestuff", "LowO2Warning", "ALERT!");
+            Camera ship = FixJobTests.ShipCamera(FixJobTests.Crew("Alex")[0], ~(1 << 23), out Renderer hat);
             UnityEngine.Object.Destroy(fixture.Plugin);
             try
             {
                 SceneManager.LoadScene("EmpraScene");
                 Assert.Equal("ALERT!", alert.text);
+                Assert.DoesNotContain("Hat", UnityEngine.Rendering.RenderPipelineManager.RenderFrame(ship)[0]);
             }
             finally
             {
-                // The plug-in's patches stay for the process; the other tests still need its scene handler.
+                // The plug-in's patches stay for the process; the other tests still need its scene
+                // handler and camera fix.
                 SceneManager.sceneLoaded += (Action<Scene, LoadSceneMode>)Delegate.CreateDelegate(typeof(Action<Scene, LoadSceneMode>),
                     typeof(ScrapDisplayPlugin).GetMethod("TranslateWesleySceneText", BindingFlags.NonPublic | BindingFlags.Static));
+                typeof(ScrapDisplayPlugin).Assembly.GetType("DravaTia.GeneralImprovementsCameraFix.InternalCameraFix")
+                    .GetMethod("Enable", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new BepInEx.Logging.ManualLogSource("IXRARO") });
+                StartOfRound.Instance = null;
+                GameNetworkManager.Instance = null;
             }
         }
     }
