@@ -43,7 +43,7 @@ namespace IXRARO.Tests
             return StartOfRound.Instance.allPlayerScripts;
         }
 
-        static void EndRound()
+        internal static void EndRound()
         {
             StartOfRound.Instance = null;
             GameNetworkManager.Instance = null;
@@ -165,6 +165,13 @@ namespace IXRARO.Tests
                 .Select(box => box.name.Substring(14) + " " + ((RectTransform)box.transform).anchoredPosition.y));
         }
 
+        // The players die, and the HUD gives each a spectator box.
+        static void Die(HUDManager hud, params PlayerControllerB[] players)
+        {
+            foreach (PlayerControllerB player in players) player.isPlayerDead = true;
+            hud.UpdateBoxesSpectateUI();
+        }
+
         [Fact]
         public void DefibrillatorRevivesAndTheRevivedPlayersSpectatorBoxLeavesTheStack()
         {
@@ -172,15 +179,13 @@ namespace IXRARO.Tests
             try
             {
                 HUDManager hud = HudJobTests.Hud();
-                foreach (PlayerControllerB player in crew.Skip(1)) player.isPlayerDead = true;
-                hud.UpdateBoxesSpectateUI();
+                Die(hud, crew.Skip(1).ToArray());
                 new GameObject("Body of Cai").AddComponent<DeadBodyInfo>().playerObjectId = 2;
                 DefibrillatorScript defibrillator = Defibrillator(new Battery { charge = 1f });
                 string log = Logged(() => { defibrillator.ItemActivate(true, true); defibrillator.ItemActivate(true, false); });
                 Assert.False(crew[2].isPlayerDead);
                 Assert.Equal("Bea -70, Dee -140", Boxes(crew));
-                crew[2].isPlayerDead = true;
-                hud.UpdateBoxesSpectateUI();
+                Die(hud, crew[2]);
                 Assert.Equal("Bea -70, Dee -140, Cai -210", Boxes(crew));
                 Assert.Contains("candidate slot=2, dead=True", log);
                 Assert.Contains("sending revive request", log);
@@ -196,15 +201,13 @@ namespace IXRARO.Tests
             try
             {
                 HUDManager hud = HudJobTests.Hud();
-                foreach (PlayerControllerB player in crew.Skip(1)) player.isPlayerDead = true;
-                hud.UpdateBoxesSpectateUI();
+                Die(hud, crew.Skip(1).ToArray());
                 DefibrillatorScript defibrillator = Defibrillator(null);
                 defibrillator.RevivePlayer(0, new Vector3());
                 Assert.Equal("Fay -70, Gus -140, Hal -210", Boxes(crew));
                 UnityEngine.Object.FindObjectsOfType<Animator>(true).Single(box => box.name == "Spectate box: Gus").gameObject.SetActive(false);
                 defibrillator.RevivePlayer(2, new Vector3());
-                crew[2].isPlayerDead = true;
-                hud.UpdateBoxesSpectateUI();
+                Die(hud, crew[2]);
                 Assert.Equal("Fay -70, Hal -210, Gus -280", Boxes(crew));
             }
             finally { EndRound(); }

@@ -243,8 +243,7 @@ namespace IXRARO.Tests
                     typeof(ScrapDisplayPlugin).GetMethod("TranslateWesleySceneText", BindingFlags.NonPublic | BindingFlags.Static));
                 typeof(ScrapDisplayPlugin).Assembly.GetType("DravaTia.GeneralImprovementsCameraFix.InternalCameraFix")
                     .GetMethod("Enable", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new BepInEx.Logging.ManualLogSource("IXRARO") });
-                StartOfRound.Instance = null;
-                GameNetworkManager.Instance = null;
+                FixJobTests.EndRound();
             }
         }
     }
