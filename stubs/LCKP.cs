@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Text;
 using System.Text.RegularExpressions;
 using BepInEx.Configuration;
@@ -118,7 +119,11 @@ namespace LCKP
 
         public static string TranslateBaconText(string text) { return Look(VanillaGameplayLabels, text); }
         public static string TranslateWeatherLine(string text) { return Look(WeatherLabels, text); }
-        public static string TranslateQuotaText(string value) { return Look(VanillaGameplayLabels, value); }
+        // Each line's label before its colon is looked up: "DEADLINE:\n3 DAYS" gives "마감:\n3 DAYS".
+        public static string TranslateQuotaText(string value)
+        {
+            return value == null ? null : Regex.Replace(value, @"(?m)^[^:\r\n]+(?=:)", label => Look(VanillaGameplayLabels, label.Value));
+        }
 
         public static void TranslateLandingRisk(HUDManager hud)
         {
@@ -170,9 +175,16 @@ namespace LCKP
             return instructions;
         }
 
+        // Each string literal whose trimmed text is a status label becomes its Korean, keeping the
+        // literal's outer whitespace.
         public static IEnumerable<CodeInstruction> StatusTextTranspiler(IEnumerable<CodeInstruction> instructions)
         {
-            return instructions;
+            foreach (CodeInstruction instruction in instructions)
+            {
+                if (instruction.opcode == OpCodes.Ldstr && StatusText.TryGetValue(((string)instruction.operand).Trim(), out string korean))
+                    instruction.operand = ((string)instruction.operand).Replace(((string)instruction.operand).Trim(), korean);
+                yield return instruction;
+            }
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
  * Stand-in for Unity Netcode for GameObjects: the networked behaviour base class, with only
- * the ownership flag the plug-in reads, and a networked variable that tells its listeners of each
+ * the ownership flag the plug-in reads and the spawn call that a mod overrides, and a networked variable that tells its listeners of each
  * new value.
  */
 using UnityEngine;
@@ -10,6 +10,8 @@ namespace Unity.Netcode
     public class NetworkBehaviour : MonoBehaviour
     {
         public bool IsOwner { get; set; }
+
+        public virtual void OnNetworkSpawn() { }
     }
 
     public class NetworkVariable<T>

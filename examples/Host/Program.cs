@@ -72,6 +72,9 @@ public static class Program
         // Contracted and LethalCCTV: the plug-in finds their types on these plug-ins' assembly.
         Chainloader.PluginInfos["com.y4ngz.company"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<ContractedPlugin>() };
         Chainloader.PluginInfos["com.y4ngz.company.lethalcctv"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<LethalCctvPlugin>() };
+        // The loader has loaded every mod's assembly before any plug-in starts; the plug-in finds
+        // BaconRPG's among them by name.
+        _ = typeof(BaconRPG.SkillMenu).Assembly;
         // GeneralImprovements is loaded, so Awake turns on its internal ship camera fix.
         Chainloader.PluginInfos["ShaosilGaming.GeneralImprovements"] = new PluginInfo();
         PluginInfo info = new PluginInfo();
