@@ -47,6 +47,7 @@ using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UsualScrap.Behaviors;
+using WesleyMoonScripts.Components;
 using WesleysInteriorTools.Features;
 using Y4NGZCompany.Contracts;
 using Y4NGZCompany.Contracts._Shared;
@@ -69,6 +70,7 @@ public static class Program
         LocalizationApi.VanillaGameplayLabels["Dead"] = "사망";
         LocalizationApi.VanillaGameplayLabels["{0} casualties: -{1}%\n({2} bodies recovered)"] = "사망자 {0}명: -{1}%\n(시신 {2}구 회수)";
         LocalizationApi.VanillaGameplayLabels["Door hydraulics:"] = "문 유압:";
+        LocalizationApi.StatusText["ORBITING:"] = "궤도:";
         // Contracted and LethalCCTV: the plug-in finds their types on these plug-ins' assembly.
         Chainloader.PluginInfos["com.y4ngz.company"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<ContractedPlugin>() };
         Chainloader.PluginInfos["com.y4ngz.company.lethalcctv"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<LethalCctvPlugin>() };
@@ -92,6 +94,8 @@ public static class Program
         CallContractedJob();
         CallCctvJob();
         CallFixJobs();
+        CallBaconRpgJob();
+        CallShipAndMoonJobs();
 
         // The loader destroys the plug-in when the game quits: scenes loaded after that keep their text.
         GameObject empra = new GameObject("Cutscenestuff") { scene = new Scene("EmpraScene") };
@@ -755,6 +759,105 @@ public static class Program
         local.cursorTip.gameObject.SetActive(false);
         hud.HideHUD(false);
         Show("The game shows its HUD (Imperium hid nothing)", "tip hidden, icon shown", Cursor(local));
+        StartOfRound.Instance = null;
+    }
+
+    // BaconRPG's skill menu and level-up tip, through the text writes that Awake redirected: a
+    // player's name and an unknown skill keep their English.
+    static void CallBaconRpgJob()
+    {
+        StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
+        StartOfRound.Instance.allPlayerScripts = new[] { new GameObject("Alex").AddComponent<PlayerControllerB>() };
+        StartOfRound.Instance.allPlayerScripts[0].playerUsername = "Alex";
+        BaconRPG.SkillMenu menu = new GameObject("Skill menu").AddComponent<BaconRPG.SkillMenu>();
+        menu.title = Under<TextMeshProUGUI>(menu.gameObject, "Title");
+        menu.level = Under<TextMeshProUGUI>(menu.gameObject, "Level");
+        menu.points = Under<TextMeshProUGUI>(menu.gameObject, "Points");
+        menu.skills = Under<TextMeshProUGUI>(menu.gameObject, "Skills");
+        foreach (string heading in new[] { "Skill Tree", "Alex" })
+        {
+            string[] skills = heading == "Alex" ? new[] { "STAMINA", "Fishing" } : new[] { "Strength", "Agility" };
+            menu.Refresh(heading, 5, 3, skills);
+            Show("BaconRPG skill menu", heading + " | Level 5 | <color=yellow>Skill points: 3</color> | 1. " + skills[0] + "\n2. " + skills[1],
+                menu.title.text + " | " + menu.level.text + " | " + menu.points.text + " | " + menu.skills.text);
+        }
+        HUDManager hud = HUDManager.Instance = new GameObject("HUD (tips)").AddComponent<HUDManager>();
+        hud.tipsPanelHeader = Under<TextMeshProUGUI>(hud.gameObject);
+        hud.tipsPanelBody = Under<TextMeshProUGUI>(hud.gameObject);
+        BaconShared.Notifications.LevelUp(6);
+        Show("BaconRPG level-up tip", "LEVEL UP! / You reached level 6", hud.tipsPanelHeader.text + " / " + hud.tipsPanelBody.text);
+    }
+
+    // GrabToSell's sell hint, GeneralImprovements' ship monitors and Wesley's moons: the crafting
+    // station (Korean on the crafting moons only), the level cassette and the distress countdown.
+    static void CallShipAndMoonJobs()
+    {
+        StartOfRound round = StartOfRound.Instance;
+        foreach (string[] level in new[] { new[] { "71 Gordion", "CompanyBuilding" }, new[] { "Galetry", "MusemaScene" }, new[] { "41 Experimentation", "Level1Experimentation" } })
+        {
+            round.currentLevel = new SelectableLevel { PlanetName = level[0], sceneName = level[1] };
+            GrabToSell.HUDPatch.Postfix();
+            Show("GrabToSell hint at " + level[0], level[1], GrabToSell.HUDPatch.hintShown ? "shown" : "hidden");
+        }
+
+        round.currentLevel = new SelectableLevel { PlanetName = "47 Gratar", sceneName = "Level7Gratar" };
+        GameObject monitors = new GameObject("Ship monitors");
+        MonitorsHelper._moonMonitorTexts.Add(Under<TextMeshProUGUI>(monitors, "Moon"));
+        MonitorsHelper._weatherMonitorTexts.Add(Under<TextMeshProUGUI>(monitors, "Weather"));
+        MonitorsHelper._fancyWeatherMonitorTexts.Add(Under<TextMeshProUGUI>(monitors, "Fancy weather"));
+        MonitorsHelper._profitQuotaTexts.Add(Under<TextMeshProUGUI>(monitors, "Quota"));
+        MonitorsHelper._deadlineTexts.Add(Under<TextMeshProUGUI>(monitors, "Deadline"));
+        LocalizationApi.VanillaGameplayLabels["PROFIT QUOTA"] = "할당량";
+        LocalizationApi.VanillaGameplayLabels["DEADLINE"] = "마감";
+        MonitorsHelper.UpdateMoonMonitors();
+        Show("Moon monitor", "ORBITING: 47 Gratar", MonitorsHelper._moonMonitorTexts[0].text);
+        foreach (string weather in new[] { "Rainy", "Flooded" })
+        {
+            MonitorsHelper.UpdateWeatherMonitors(weather);
+            Show("Weather monitor", "Weather: " + weather, MonitorsHelper._weatherMonitorTexts[0].text);
+        }
+        MonitorsHelper.UpdateFancyWeatherMonitors(" \\ /\n--o--");
+        Show("Fancy weather monitor (wrapping " + MonitorsHelper._fancyWeatherMonitorTexts[0].enableWordWrapping + ")", " \\ /\n--o--", MonitorsHelper._fancyWeatherMonitorTexts[0].text);
+        MonitorsHelper.CopyProfitQuotaAndDeadlineTexts("PROFIT QUOTA:\n$130 / $300", "DEADLINE:\n3 DAYS");
+        Show("Quota monitors", "PROFIT QUOTA:\n$130 / $300 | DEADLINE:\n3 DAYS", MonitorsHelper._profitQuotaTexts[0].text + " | " + MonitorsHelper._deadlineTexts[0].text);
+
+        GameObject factory = new GameObject("Crafting station") { scene = new Scene("MusemaScene") };
+        FactoryCraftingStation station = factory.AddComponent<FactoryCraftingStation>();
+        station.recipeText = Under<TextMeshProUGUI>(factory, "Recipe");
+        station.promptText = Under<TextMeshProUGUI>(factory, "Prompt");
+        station.materialsText = Under<TextMeshProUGUI>(factory, "Materials");
+        station.Recipes.Add(new CraftableItem { Name = "Boombox 1x", Ingredients = new[] { 0, 3 }, Amounts = new[] { 2, 1 } });
+        station.Recipes.Add(new CraftableItem { Name = "Jetpack 1x", Ingredients = new[] { 1 }, Amounts = new[] { 5 } });
+        station.Stock[0] = 3;
+        station.Stock[3] = 1;
+        foreach (string[] level in new[] { new[] { "Galetry", "MusemaScene" }, new[] { "41 Experimentation", "Level1Experimentation" } })
+        {
+            round.currentLevel = new SelectableLevel { PlanetName = level[0], sceneName = level[1] };
+            station.OnNetworkSpawn();
+            Show("Crafting materials at " + level[0], "MATERIALS\n> Plastic stock - 3\n> Copper wiring - 1", station.materialsText.text);
+            for (int recipe = 0; recipe < station.Recipes.Count; recipe++)
+            {
+                station.UpdateSelectedItemClientRpc(recipe);
+                station.CheckIfEnoughItems();
+                Show("Crafting recipe at " + level[0], station.Recipes[recipe].Name + " | prompt", station.recipeText.text + " | " + station.promptText.text);
+            }
+        }
+
+        foreach (string moon in new[] { "Galetry", null })
+        {
+            LevelCassetteLoader cassette = new GameObject("Level cassette").AddComponent<LevelCassetteLoader>();
+            cassette.levelName = moon;
+            cassette.TapeEnded();
+            Show("Cassette route tip", "Route Discovered! / Location: " + moon, HUDManager.Instance.tipsPanelHeader.text + " / " + HUDManager.Instance.tipsPanelBody.text);
+        }
+
+        DayCounterEvent dayCounter = new GameObject("Day counter").AddComponent<DayCounterEvent>();
+        dayCounter.countdownText = Under<TextMeshProUGUI>(dayCounter.gameObject, "Countdown");
+        foreach (int[] warning in new[] { new[] { 29, 0 }, new[] { 3, 1 } })
+        {
+            dayCounter.PlayWarningClientRpc(warning[0], warning[1]);
+            Show("Distress countdown", warning[0] + (warning[1] == 0 ? " DAYS" : " HELP"), dayCounter.countdownText.text);
+        }
         StartOfRound.Instance = null;
     }
 
