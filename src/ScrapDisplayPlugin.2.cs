@@ -414,7 +414,7 @@ namespace IXRARO
             {
                 return string.Concat(System.Text.RegularExpressions.Regex.Split(
                     text,
-                    "(</?(?:color|b|i|mark|size|indent)(?:=[^>]*)?>)").Select(TranslateBaconRpgText).ToArray());
+                    "(</?(?:color|b|i|mark|size|indent)(?:=[^>]*)?>)").Select(bm).ToArray());
             }
 
             // When no rule applies the text is returned unchanged, and the caller caches that too.

@@ -30,6 +30,7 @@ namespace IXRARO.Tests
                 // LCKP, which the plug-in extends, holds its shared gameplay labels before the plug-in starts.
                 LCKP.LocalizationApi.VanillaGameplayLabels["Dead"] = "사망";
                 LCKP.LocalizationApi.VanillaGameplayLabels["{0} casualties: -{1}%\n({2} bodies recovered)"] = "사망자 {0}명: -{1}%\n(시신 {2}구 회수)";
+                LCKP.LocalizationApi.StatusText["ORBITING:"] = "궤도:";
                 // Contracted and LethalCCTV: the plug-in finds their types on these plug-ins' assembly.
                 Chainloader.PluginInfos["com.y4ngz.company"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<Y4NGZCompany.Contracts.ContractedPlugin>() };
                 Chainloader.PluginInfos["com.y4ngz.company.lethalcctv"] = new PluginInfo { Instance = new GameObject("BepInEx_Manager").AddComponent<Y4NGZCompany.ShipSystems.Surveillance.LethalCctvPlugin>() };
