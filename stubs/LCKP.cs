@@ -181,8 +181,9 @@ namespace LCKP
         {
             foreach (CodeInstruction instruction in instructions)
             {
-                if (instruction.opcode == OpCodes.Ldstr && StatusText.TryGetValue(((string)instruction.operand).Trim(), out string korean))
-                    instruction.operand = ((string)instruction.operand).Replace(((string)instruction.operand).Trim(), korean);
+                string literal = instruction.opcode == OpCodes.Ldstr ? (string)instruction.operand : null;
+                if (literal != null && StatusText.TryGetValue(literal.Trim(), out string korean))
+                    instruction.operand = literal.Replace(literal.Trim(), korean);
                 yield return instruction;
             }
         }
