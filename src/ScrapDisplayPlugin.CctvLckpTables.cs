@@ -164,7 +164,7 @@ private static Regex MonitorMoonHeading { get { return LocalizationApi.MonitorMo
 private static Dictionary<string,string> StatusText { get { return LocalizationApi.StatusText; } }
 private static Dictionary<string,string> TerminalUtilsOptions { get { return LocalizationApi.TerminalUtilsOptions; } }
 
-private static string bm(string part)
+private static string TranslateBaconRpgPart(string part)
 {
     // A part that starts with "<" is treated as a tag and returned untouched. For example,
     // "<color=red>" passes through, while "Attack" goes to `TranslateBaconRpgText`.

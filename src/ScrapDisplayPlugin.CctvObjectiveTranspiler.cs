@@ -1,7 +1,6 @@
 /*
  * Rewrites a loaded method's instructions so that one string read from serialized data is passed
- * to a translation method before the original code uses it. TranslationScope is a two-table lookup
- * that ignores case: the entry's own table is checked first, then a shared fallback table.
+ * to a translation method before the original code uses it.
  */
 using System;
 using System.Collections;

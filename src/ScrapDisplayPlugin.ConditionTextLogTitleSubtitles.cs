@@ -101,14 +101,14 @@ namespace IXRARO
         private static IEnumerable<CodeInstruction> TranslateCustomLogTitleField(IEnumerable<CodeInstruction> instructions)
         {
             List<CodeInstruction> list = new(instructions);
-            FieldInfo LogName = AccessTools.Field(AccessTools.TypeByName("CustomStoryLogs.CustomLogData"), "LogName");
+            FieldInfo logName = AccessTools.Field(AccessTools.TypeByName("CustomStoryLogs.CustomLogData"), "LogName");
             MethodInfo concat = AccessTools.Method(typeof(string), nameof(string.Concat), [typeof(string), typeof(string)]);
             MethodInfo translate = AccessTools.Method(typeof(ScrapDisplayPlugin), nameof(TranslateWesleyStoryLogTitle));
             for (int i = 0; i < list.Count; i++)
             {
                 CodeInstruction instruction = list[i];
                 yield return instruction;
-                if (LogName != null && instruction.opcode == OpCodes.Ldfld && object.Equals(instruction.operand, LogName) && i + 1 != list.Count)
+                if (logName != null && instruction.opcode == OpCodes.Ldfld && object.Equals(instruction.operand, logName) && i + 1 != list.Count)
                 {
                     CodeInstruction next = list[i + 1];
                     if (next.opcode == OpCodes.Call && object.Equals(next.operand, concat) || next.opcode == OpCodes.Ldstr && object.Equals(next.operand, "\'"))

@@ -46,7 +46,7 @@ namespace IXRARO
 
         private static void TraceDefibrillatorCharge(GrabbableObject __instance)
         {
-            defibrillatorLog.LogInfo((object)("[UsualScrap Defib] charge sync battery=" + DescribeDefibrillatorBattery(__instance)));
+            defibrillatorLog.LogInfo("[UsualScrap Defib] charge sync battery=" + DescribeDefibrillatorBattery(__instance));
         }
 
         /// <summary>
@@ -57,17 +57,17 @@ namespace IXRARO
         private static string DescribeDefibrillatorBattery(GrabbableObject defibrillator)
         {
             Battery battery = defibrillator.insertedBattery;
-            return battery == null ? "none" : "" + battery.charge.ToString("P1") + ", empty=" + battery.empty;
+            return battery == null ? "none" : battery.charge.ToString("P1") + ", empty=" + battery.empty;
         }
 
         private static void TraceDefibrillatorReviveRequest()
         {
-            defibrillatorLog.LogInfo((object)"[UsualScrap Defib] sending revive request");
+            defibrillatorLog.LogInfo("[UsualScrap Defib] sending revive request");
         }
 
         private static void BeforeDefibrillatorBodySearch(GrabbableObject __instance)
         {
-            defibrillatorLog.LogInfo((object)("[UsualScrap Defib] body search started, battery=" + DescribeDefibrillatorBattery(__instance)));
+            defibrillatorLog.LogInfo("[UsualScrap Defib] body search started, battery=" + DescribeDefibrillatorBattery(__instance));
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace IXRARO
         {
             var player = UsualScrapRevivePlayer(__0);
             __state = player != null && player.isPlayerDead ? player : null;
-            defibrillatorLog.LogInfo((string)("[UsualScrap Defib] revive received slot=" + __0 + ", wasDead=" + (__state != null)));
+            defibrillatorLog.LogInfo("[UsualScrap Defib] revive received slot=" + __0 + ", wasDead=" + (__state != null));
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace IXRARO
                 return;
             }
 
-            defibrillatorLog.LogInfo((string)("[UsualScrap Defib] revive result dead=" + __state.isPlayerDead + ", controlled=" + __state.isPlayerControlled));
+            defibrillatorLog.LogInfo("[UsualScrap Defib] revive result dead=" + __state.isPlayerDead + ", controlled=" + __state.isPlayerControlled);
             // If the revive did not take, because the player is still dead or not controlled, the
             // spectator list is left as it is.
             if (__state.isPlayerDead || !__state.isPlayerControlled)
@@ -136,7 +136,7 @@ namespace IXRARO
                 return;
             }
 
-            if (!(defibrillatorSpectateBoxes.GetValue((object)hud) is Dictionary<Animator, PlayerControllerB> boxes))
+            if (!(defibrillatorSpectateBoxes.GetValue(hud) is Dictionary<Animator, PlayerControllerB> boxes))
             {
                 return;
             }
@@ -414,7 +414,7 @@ namespace IXRARO
             {
                 return string.Concat(System.Text.RegularExpressions.Regex.Split(
                     text,
-                    "(</?(?:color|b|i|mark|size|indent)(?:=[^>]*)?>)").Select(bm).ToArray());
+                    "(</?(?:color|b|i|mark|size|indent)(?:=[^>]*)?>)").Select(TranslateBaconRpgPart).ToArray());
             }
 
             // When no rule applies the text is returned unchanged, and the caller caches that too.
