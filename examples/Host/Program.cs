@@ -1,7 +1,7 @@
 /*
  * Example host: does the mod loader's part. It puts the plug-ins present into Chainloader.PluginInfos,
  * creates a GameObject and adds ScrapDisplayPlugin, so Unity's Awake runs; then it prints what LCKP
- * answers for the names the plug-in registered, and calls each job's target with English text.
+ * answers for the names the plug-in registered, and calls each patched target with English text.
  */
 using System;
 using System.Collections;
@@ -87,15 +87,15 @@ public static class Program
             Console.WriteLine(name + " -> " + LocalizationApi.TranslatedName(new Item { itemName = name }));
         Console.WriteLine("Fountain (scan) -> " + LocalizationApi.ScanName(new ScanNodeProperties { headerText = "Fountain" }));
         CallExtensionSlots();
-        CallTerminalJobs();
-        CallHudJobs();
-        CallWesleyJobs();
-        CallModHudJobs();
-        CallContractedJob();
-        CallCctvJob();
-        CallFixJobs();
-        CallBaconRpgJob();
-        CallShipAndMoonJobs();
+        CallTerminalTargets();
+        CallHudTargets();
+        CallWesleyTargets();
+        CallModHudTargets();
+        CallContractedTargets();
+        CallCctvTargets();
+        CallFixTargets();
+        CallBaconRpgTargets();
+        CallShipAndMoonTargets();
 
         // The loader destroys the plug-in when the game quits: scenes loaded after that keep their text.
         GameObject empra = new GameObject("Cutscenestuff") { scene = new Scene("EmpraScene") };
@@ -179,8 +179,8 @@ public static class Program
         Show("Landing on Narcotic: warning", "!!!WARNING!!!", label.text + " (font " + label.font.name + ")");
     }
 
-    // Jobs 2 to 6: the TerminalUtils pages, LethalLevelLoader's lore and simulation, and the LGU terminal.
-    static void CallTerminalJobs()
+    // The TerminalUtils pages, LethalLevelLoader's lore and simulation, and the LGU terminal.
+    static void CallTerminalTargets()
     {
         LocalizationApi.TerminalCommands["sort"] = "정렬";
         LocalizationApi.TerminalCommands["filter"] = "필터";
@@ -249,8 +249,8 @@ public static class Program
         }
     }
 
-    // Jobs 7, 8, 9 and 12: LethalSnap and held-item control tips, Brutal's HUD, and the story-log page.
-    static void CallHudJobs()
+    // LethalSnap and held-item control tips, Brutal's HUD, and the story-log page.
+    static void CallHudTargets()
     {
         HUDManager hud = HUDManager.Instance = new GameObject("HUD (control tips)").AddComponent<HUDManager>();
         hud.controlTipLines = new[] { Under<TextMeshProUGUI>(hud.gameObject), Under<TextMeshProUGUI>(hud.gameObject), Under<TextMeshProUGUI>(hud.gameObject) };
@@ -308,8 +308,8 @@ public static class Program
         Show("Sigurd list (log 101 read)", logs.displayText, terminal.screenText.text);
     }
 
-    // Jobs 10, 11, 13 and 27: Wesley's story logs through CustomStoryLogs, the autopsy and log-placement screens, and scene text.
-    static void CallWesleyJobs()
+    // Wesley's story logs through CustomStoryLogs, the autopsy and log-placement screens, and scene text.
+    static void CallWesleyTargets()
     {
         HUDManager hud = HUDManager.Instance;
         hud.planetInfoHeaderText = Under<TextMeshProUGUI>(hud.gameObject);
@@ -400,8 +400,8 @@ public static class Program
         }
     }
 
-    // Job 14: other mods' HUD text, rewritten by the patches that Awake put on their methods.
-    static void CallModHudJobs()
+    // Other mods' HUD text, rewritten by the patches that Awake put on their methods.
+    static void CallModHudTargets()
     {
         SpectatorCamController ghost = new GameObject("Ghost camera").AddComponent<SpectatorCamController>();
         ghost.UpdateControlText();
@@ -506,8 +506,8 @@ public static class Program
         Show("Ship door display", string.Join(" | ", hydraulics), string.Join(" | ", Array.ConvertAll(shipDoor.hydraulicsDisplay.GetComponentsInChildren<TMP_Text>(true), label => label.text)));
     }
 
-    // Job 15: Contracted's ship monitor, HUD card and rows, terminal catalogue and planet info, and its report.
-    static void CallContractedJob()
+    // Contracted's ship monitor, HUD card and rows, terminal catalogue and planet info, and its report.
+    static void CallContractedTargets()
     {
         TMP_FontAsset korean = new TMP_FontAsset { name = "Korean HUD font" };
         korean.characters.UnionWith("한계");
@@ -565,8 +565,8 @@ public static class Program
         Show("Report font", "Report font", report.grade.font.name);
     }
 
-    // Job 16: LethalCCTV's monitors and controls, store row, mainframe terminal, facility scan nodes, stash keypads and vault.
-    static void CallCctvJob()
+    // LethalCCTV's monitors and controls, store row, mainframe terminal, facility scan nodes, stash keypads and vault.
+    static void CallCctvTargets()
     {
         Show("CCTV product", "CCTV Terminal", LocalizationApi.TranslatedName(new Item { itemName = "CCTV Terminal" }));
         Show("CCTV note tips (registered)", "Read note, Drop", string.Join(", ", CCTVStickyNoteItem.ItemProperties.toolTips));
@@ -676,7 +676,7 @@ public static class Program
     }
 
     // The compatibility fixes: each shows the state that it changes, before and after.
-    static void CallFixJobs()
+    static void CallFixTargets()
     {
         StartOfRound round = StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
         round.allPlayerScripts = new[] { "Alex", "Bea", "Cai", "Dee" }.Select(name => new GameObject(name).AddComponent<PlayerControllerB>()).ToArray();
@@ -764,7 +764,7 @@ public static class Program
 
     // BaconRPG's skill menu and level-up tip, through the text writes that Awake redirected: a
     // player's name and an unknown skill keep their English.
-    static void CallBaconRpgJob()
+    static void CallBaconRpgTargets()
     {
         StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
         StartOfRound.Instance.allPlayerScripts = new[] { new GameObject("Alex").AddComponent<PlayerControllerB>() };
@@ -790,7 +790,7 @@ public static class Program
 
     // GrabToSell's sell hint, GeneralImprovements' ship monitors and Wesley's moons: the crafting
     // station (Korean on the crafting moons only), the level cassette and the distress countdown.
-    static void CallShipAndMoonJobs()
+    static void CallShipAndMoonTargets()
     {
         StartOfRound round = StartOfRound.Instance;
         foreach (string[] level in new[] { new[] { "71 Gordion", "CompanyBuilding" }, new[] { "Galetry", "MusemaScene" }, new[] { "41 Experimentation", "Level1Experimentation" } })

@@ -10,12 +10,12 @@ using Xunit;
 
 namespace IXRARO.Tests
 {
-    // Jobs 21 and 23 to 26: GrabToSell's hint, GeneralImprovements' monitors, the crafting station,
+    // GrabToSell's hint, GeneralImprovements' monitors, the crafting station,
     // the level cassette and the distress countdown, through the patches that Awake put on them.
     [Collection("Plugin")]
-    public sealed class ShipAndMoonJobTests
+    public sealed class ShipAndMoonTests
     {
-        public ShipAndMoonJobTests(PluginFixture fixture) { }
+        public ShipAndMoonTests(PluginFixture fixture) { }
 
         static void Land(string planet, string scene)
         {
@@ -42,7 +42,7 @@ namespace IXRARO.Tests
                     Assert.Equal(level[1], GrabToSell.HUDPatch.hintShown.ToString());
                 }
             }
-            finally { FixJobTests.EndRound(); }
+            finally { FixTests.EndRound(); }
         }
 
         [Fact]
@@ -61,7 +61,7 @@ namespace IXRARO.Tests
                 MonitorsHelper.CopyProfitQuotaAndDeadlineTexts("", "DEADLINE:\n3 DAYS");
                 Assert.Equal(new[] { "궤도: 그라타르", "날씨: 비", "마감:\n3 DAYS" }, new[] { moon.text, weather.text, deadline.text });
             }
-            finally { FixJobTests.EndRound(); }
+            finally { FixTests.EndRound(); }
         }
 
         [Fact]
@@ -105,7 +105,7 @@ namespace IXRARO.Tests
             {
                 Assert.Equal("MATERIALS\n> 강철 - 2 | 붐박스 1x\n강철 - 2\n고무 - 1 | 재료 부족", Craft(Station("MusemaScene")));
             }
-            finally { FixJobTests.EndRound(); }
+            finally { FixTests.EndRound(); }
         }
 
         [Fact]
@@ -122,13 +122,13 @@ namespace IXRARO.Tests
                 station.gameObject.scene = default(Scene);
                 Assert.Equal("MATERIALS\n> Steel - 2 | 붐박스 1x\n강철 - 2\n고무 - 1 | 재료 부족", Craft(station));
             }
-            finally { FixJobTests.EndRound(); }
+            finally { FixTests.EndRound(); }
         }
 
         [Fact]
         public void CassetteNamesTheDiscoveredRouteInKorean()
         {
-            HUDManager hud = HudJobTests.Hud();
+            HUDManager hud = HudTests.Hud();
             LevelCassetteLoader cassette = new GameObject("Level cassette").AddComponent<LevelCassetteLoader>();
             cassette.levelName = "Galetry";
             cassette.TapeEnded();

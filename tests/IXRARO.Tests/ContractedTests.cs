@@ -9,11 +9,11 @@ using Y4NGZCompany.Experience.UITheme;
 
 namespace IXRARO.Tests
 {
-    // Job 15: Contracted's text, through the patches that Awake put on its methods.
+    // Contracted's text, through the patches that Awake put on its methods.
     [Collection("Plugin")]
-    public sealed class ContractedJobTests
+    public sealed class ContractedTests
     {
-        public ContractedJobTests(PluginFixture fixture) { }
+        public ContractedTests(PluginFixture fixture) { }
 
         [Fact]
         public void ContractMonitorHudAndCatalogueAreShownInKorean()
@@ -107,8 +107,8 @@ namespace IXRARO.Tests
         [Fact]
         public void KoreanLabelsBorrowTheHudFontOnlyWhenTheirOwnLacksHangul()
         {
-            TMP_FontAsset hud = WesleyJobTests.Font("HUD", "한");
-            WesleyJobTests.Hud(hud);
+            TMP_FontAsset hud = WesleyTests.Font("HUD", "한");
+            WesleyTests.Hud(hud);
             ContractHUDManager card = new GameObject("Contract HUD").AddComponent<ContractHUDManager>();
             TMP_FontAsset latin = new TMP_FontAsset();
             card.title.font = card.side.font = latin;
@@ -121,7 +121,7 @@ namespace IXRARO.Tests
             report.reportFont.characters.Add('한');
             report.ApplyReportFont(report.grade);
             Assert.Same(report.reportFont, report.grade.font);
-            WesleyJobTests.Hud(WesleyJobTests.Font("HUD"));
+            WesleyTests.Hud(WesleyTests.Font("HUD"));
             card.title.font = latin;
             card.ApplyLiveTitle("Gratar");
             Assert.Same(latin, card.title.font);

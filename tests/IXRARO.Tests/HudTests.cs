@@ -9,13 +9,13 @@ using Xunit;
 
 namespace IXRARO.Tests
 {
-    // Jobs 7, 8, 9 and 12: LethalSnap and held-item control tips, Brutal's HUD, and the story-log page.
+    // LethalSnap and held-item control tips, Brutal's HUD, and the story-log page.
     [Collection("Plugin")]
-    public sealed class HudJobTests
+    public sealed class HudTests
     {
         const string New = " <color=#FFD166>(New!)</color>";
 
-        public HudJobTests(PluginFixture fixture) { }
+        public HudTests(PluginFixture fixture) { }
 
         internal static HUDManager Hud()
         {

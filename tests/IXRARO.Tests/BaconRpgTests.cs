@@ -6,13 +6,13 @@ using Xunit;
 
 namespace IXRARO.Tests
 {
-    // Job 20: BaconRPG's text, through the writes that Awake redirected in its assembly.
+    // BaconRPG's text, through the writes that Awake redirected in its assembly.
     [Collection("Plugin")]
-    public sealed class BaconRpgJobTests
+    public sealed class BaconRpgTests
     {
         readonly PluginFixture fixture;
 
-        public BaconRpgJobTests(PluginFixture fixture) { this.fixture = fixture; }
+        public BaconRpgTests(PluginFixture fixture) { this.fixture = fixture; }
 
         static SkillMenu Menu()
         {
@@ -32,7 +32,7 @@ namespace IXRARO.Tests
             menu.Refresh("Skill Tree", 5, 12, new[] { "Strength", "Fishing" });
             Assert.Equal(new[] { "스킬 트리", "레벨 5", "<color=yellow>스킬 포인트: 12</color>", "1. 힘\n2. Fishing" },
                 new[] { menu.title.text, menu.level.text, menu.points.text, menu.skills.text });
-            HUDManager hud = HudJobTests.Hud();
+            HUDManager hud = HudTests.Hud();
             Notifications.LevelUp(6);
             Assert.Equal("레벨 업! / 레벨 6 달성", hud.tipsPanelHeader.text + " / " + hud.tipsPanelBody.text);
         }
@@ -52,13 +52,13 @@ namespace IXRARO.Tests
                 menu.Refresh(pair[0], 1, 0, new string[0]);
                 Assert.Equal(pair[1], menu.title.text);
             }
-            FixJobTests.Crew("Strength");
+            FixTests.Crew("Strength");
             try
             {
                 menu.Refresh("Strength", 1, 0, new[] { "Strength" });
                 Assert.Equal("Strength / 1. Strength", menu.title.text + " / " + menu.skills.text);
             }
-            finally { FixJobTests.EndRound(); }
+            finally { FixTests.EndRound(); }
             menu.Refresh("Strength", 1, 0, new string[0]);
             Assert.Equal("힘", menu.title.text);
         }

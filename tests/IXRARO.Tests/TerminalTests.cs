@@ -15,11 +15,11 @@ using Xunit;
 
 namespace IXRARO.Tests
 {
-    // Jobs 2 to 6: the TerminalUtils pages, LethalLevelLoader's lore and simulation, and the LGU terminal.
+    // The TerminalUtils pages, LethalLevelLoader's lore and simulation, and the LGU terminal.
     [Collection("Plugin")]
-    public sealed class TerminalJobTests
+    public sealed class TerminalTests
     {
-        public TerminalJobTests(PluginFixture fixture) { }
+        public TerminalTests(PluginFixture fixture) { }
 
         static Terminal Typing(string screen, int textAdded)
         {

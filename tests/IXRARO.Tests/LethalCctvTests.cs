@@ -9,11 +9,11 @@ using Y4NGZCompany.ShipSystems.Surveillance;
 
 namespace IXRARO.Tests
 {
-    // Job 16: LethalCCTV's text, through the patches that Awake put on its methods.
+    // LethalCCTV's text, through the patches that Awake put on its methods.
     [Collection("Plugin")]
-    public sealed class LethalCctvJobTests
+    public sealed class LethalCctvTests
     {
-        public LethalCctvJobTests(PluginFixture fixture) { }
+        public LethalCctvTests(PluginFixture fixture) { }
 
         [Fact]
         public void CctvControlsScreensAndScanNodesAreShownInKorean()
@@ -101,9 +101,9 @@ namespace IXRARO.Tests
         [Fact]
         public void KoreanChromeRadarAndMainframeTextBorrowTheHudFont()
         {
-            TMP_FontAsset hud = WesleyJobTests.Font("HUD", "한"), latin = new TMP_FontAsset();
+            TMP_FontAsset hud = WesleyTests.Font("HUD", "한"), latin = new TMP_FontAsset();
             hud.material = new Material();
-            WesleyJobTests.Hud(hud);
+            WesleyTests.Hud(hud);
             Material material = new Material();
             TMP_Text chrome = QuadMonitor.CreateFocusChromeText(new GameObject("Quad"), "Title", "CCTV controls", 0, 0, 1, 1, 12, latin, material);
             Assert.Equal(("CCTV 조작", hud, hud.material), (chrome.text, chrome.font, chrome.fontSharedMaterial));

@@ -11,21 +11,21 @@ using Xunit;
 
 namespace IXRARO.Tests
 {
-    // Jobs 10, 11, 13 and 27: Wesley's story-log titles and bodies, the autopsy and log-placement screens, and scene text.
+    // Wesley's story-log titles and bodies, the autopsy and log-placement screens, and scene text.
     [Collection("Plugin")]
-    public sealed class WesleyJobTests
+    public sealed class WesleyTests
     {
         const string Theory1 = "<b>Archaeology Theory 1</b>\nThe drawing holds the thoughts of beasts at a dashboard.\nI think they looked like this.";
         const string Korean1 = "<b>고고학 '이론' 1호</b>\n이 도면은 약 1만 5천 년 전 계기판 앞에 걸터앉아 설정 사항을 조작하던 짐승들의 정신나간 생각을 담고 있습니다.\n나는 그들의 모습이 아래와 같았다고 생각합니다.";
 
         readonly PluginFixture fixture;
 
-        public WesleyJobTests(PluginFixture fixture) { this.fixture = fixture; }
+        public WesleyTests(PluginFixture fixture) { this.fixture = fixture; }
 
-        // The HUD of the HUD jobs, whose planet header lends its font; font null leaves it without a header.
+        // The HUD of the HUD tests, whose planet header lends its font; font null leaves it without a header.
         internal static HUDManager Hud(TMP_FontAsset font)
         {
-            HUDManager hud = HudJobTests.Hud();
+            HUDManager hud = HudTests.Hud();
             hud.planetInfoHeaderText = font == null ? null : Text("Header");
             if (font != null) hud.planetInfoHeaderText.font = font;
             return hud;
@@ -50,7 +50,7 @@ namespace IXRARO.Tests
         // Wesley's logs registered with CustomStoryLogs, none unlocked, and a terminal that has started.
         static Terminal Logs(params CustomLogData[] logs)
         {
-            Terminal terminal = HudJobTests.Logs();
+            Terminal terminal = HudTests.Logs();
             for (int index = 0; index < logs.Length; index++) CustomStoryLogs.CustomStoryLogs.RegisteredLogs[200 + index] = logs[index];
             terminal.Start();
             return terminal;
@@ -227,7 +227,7 @@ namespace IXRARO.Tests
         public void OnDestroyStopsTranslatingLoadedScenesAndTurnsTheShipCameraFixOff()
         {
             TextMeshProUGUI alert = Label("EmpraScene", "Cutscenestuff", "LowO2Warning", "ALERT!");
-            Camera ship = FixJobTests.ShipCamera(FixJobTests.Crew("Alex")[0], ~(1 << 23), out Renderer hat);
+            Camera ship = FixTests.ShipCamera(FixTests.Crew("Alex")[0], ~(1 << 23), out Renderer hat);
             UnityEngine.Object.Destroy(fixture.Plugin);
             try
             {
@@ -243,7 +243,7 @@ namespace IXRARO.Tests
                     typeof(ScrapDisplayPlugin).GetMethod("TranslateWesleySceneText", BindingFlags.NonPublic | BindingFlags.Static));
                 typeof(ScrapDisplayPlugin).Assembly.GetType("DravaTia.GeneralImprovementsCameraFix.InternalCameraFix")
                     .GetMethod("Enable", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new BepInEx.Logging.ManualLogSource("IXRARO") });
-                FixJobTests.EndRound();
+                FixTests.EndRound();
             }
         }
     }

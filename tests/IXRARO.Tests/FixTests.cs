@@ -19,14 +19,14 @@ using Xunit;
 
 namespace IXRARO.Tests
 {
-    // Jobs 17, 18, 19 and 22: the camera, defibrillator and cursor fixes that Awake installed,
+    // The camera, defibrillator and cursor fixes that Awake installed,
     // each seen through the state that it changes.
     [Collection("Plugin")]
-    public sealed class FixJobTests
+    public sealed class FixTests
     {
         readonly PluginFixture fixture;
 
-        public FixJobTests(PluginFixture fixture) { this.fixture = fixture; }
+        public FixTests(PluginFixture fixture) { this.fixture = fixture; }
 
         // A round of the named crew, alive and controlled, the first of them the local player.
         internal static PlayerControllerB[] Crew(params string[] names)
@@ -178,7 +178,7 @@ namespace IXRARO.Tests
             PlayerControllerB[] crew = Crew("Alex", "Bea", "Cai", "Dee");
             try
             {
-                HUDManager hud = HudJobTests.Hud();
+                HUDManager hud = HudTests.Hud();
                 Die(hud, crew.Skip(1).ToArray());
                 new GameObject("Body of Cai").AddComponent<DeadBodyInfo>().playerObjectId = 2;
                 DefibrillatorScript defibrillator = Defibrillator(new Battery { charge = 1f });
@@ -200,7 +200,7 @@ namespace IXRARO.Tests
             PlayerControllerB[] crew = Crew("Eve", "Fay", "Gus", "Hal");
             try
             {
-                HUDManager hud = HudJobTests.Hud();
+                HUDManager hud = HudTests.Hud();
                 Die(hud, crew.Skip(1).ToArray());
                 DefibrillatorScript defibrillator = Defibrillator(null);
                 defibrillator.RevivePlayer(0, new Vector3());
@@ -238,7 +238,7 @@ namespace IXRARO.Tests
             PlayerControllerB local = Crew("Alex")[0];
             try
             {
-                HudJobTests.Hud();
+                HudTests.Hud();
                 Cursor(local);
                 PlayerManager imperium = new PlayerManager();
                 imperium.ToggleHUD(true);
@@ -255,7 +255,7 @@ namespace IXRARO.Tests
             PlayerControllerB[] crew = Crew("Alex", "Bea");
             try
             {
-                HUDManager hud = HudJobTests.Hud();
+                HUDManager hud = HudTests.Hud();
                 PlayerManager imperium = new PlayerManager();
                 Cursor(crew[0]);
                 crew[0].cursorTip.gameObject.SetActive(false);

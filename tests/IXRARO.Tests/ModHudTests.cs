@@ -17,11 +17,11 @@ using Xunit;
 
 namespace IXRARO.Tests
 {
-    // Job 14: other mods' HUD text, through the patches that Awake put on their methods.
+    // Other mods' HUD text, through the patches that Awake put on their methods.
     [Collection("Plugin")]
-    public sealed class ModHudJobTests
+    public sealed class ModHudTests
     {
-        public ModHudJobTests(PluginFixture fixture) { }
+        public ModHudTests(PluginFixture fixture) { }
 
         // Something under the ghost's cursor with the given tip.
         sealed class Tip(string text) : IGhostInteractible
@@ -210,7 +210,7 @@ namespace IXRARO.Tests
         {
             LocalizationApi.VanillaGameplayLabels["Door hydraulics:"] = "문 유압:";
             TMP_FontAsset font = new TMP_FontAsset { name = "HUD font" };
-            WesleyJobTests.Hud(font);
+            WesleyTests.Hud(font);
             HangarShipDoor door = new GameObject("Ship door").AddComponent<HangarShipDoor>();
             door.hydraulicsDisplay = new GameObject("Display");
             TextMeshProUGUI title = Label(door.hydraulicsDisplay, "Door hydraulics:"), power = Label(door.hydraulicsDisplay, "100%");
