@@ -27,7 +27,7 @@ namespace IXRARO
         {
             foreach (CodeInstruction instruction in instructions)
             {
-                MethodInfo? method = instruction.operand as MethodInfo;
+                MethodInfo method = instruction.operand as MethodInfo;
                 if (method != null && method.Name == "UpdateGenericTextList")
                 {
                     CodeInstruction translate = new(OpCodes.Call, AccessTools.Method(typeof(ScrapDisplayPlugin), nameof(TranslateQuotaText)));
@@ -53,7 +53,7 @@ namespace IXRARO
         {
             foreach (CodeInstruction instruction in instructions)
             {
-                FieldInfo operand = instruction.operand as FieldInfo;
+                FieldInfo field = instruction.operand as FieldInfo;
                 MethodInfo method = instruction.operand as MethodInfo;
 
                 yield return instruction;
@@ -61,7 +61,7 @@ namespace IXRARO
                 {
                     yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(ScrapDisplayPlugin), nameof(TranslateCraftingText)));
                 }
-                if (instruction.opcode == OpCodes.Ldfld && operand != null && operand.Name== "Name" && operand.DeclaringType.FullName== "WesleysInteriorTools.Features.CraftableItem")
+                if (instruction.opcode == OpCodes.Ldfld && field != null && field.Name== "Name" && field.DeclaringType.FullName== "WesleysInteriorTools.Features.CraftableItem")
                 {
                     yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(ScrapDisplayPlugin), nameof(RecipeName)));
                 }
