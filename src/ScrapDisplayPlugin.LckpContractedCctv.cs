@@ -237,17 +237,17 @@ namespace IXRARO
         {
             Type type = assembly.GetType(typeName, throwOnError: false);
             if (type == null) { Logger.LogWarning(feature + " localization target missing: " + typeName); return; }
-            var method = AccessTools.GetDeclaredMethods(type)
+            var methods = AccessTools.GetDeclaredMethods(type)
                 .Where(candidate => candidate.Name == methodName).Cast<MethodBase>().ToList();
-            if (method.Count == 0) Logger.LogWarning(feature + " localization target missing: " + type.Name + "." + methodName);
-            foreach (MethodBase target in method)
+            if (methods.Count == 0) Logger.LogWarning(feature + " localization target missing: " + type.Name + "." + methodName);
+            foreach (MethodBase target in methods)
                 try
                 {
                     // Harmony's slot order is prefix, postfix, transpiler, then finalizer and IL
                     // manipulator, which stay null. A failure on one overload is caught so later
                     // targets still get patched.
-                    harmony.Patch(target, ContractedHook(prefix),
-                        ContractedHook(postfix), ContractedHook(transpiler), null, null);
+                    harmony.Patch(target, OptionalLocalizationHook(prefix),
+                        OptionalLocalizationHook(postfix), OptionalLocalizationHook(transpiler), null, null);
                 }
                 catch (Exception exception)
                 {
@@ -259,7 +259,7 @@ namespace IXRARO
         /// <summary>
         /// Returning null for an absent name lets Harmony skip that slot.
         /// </summary>
-        private static HarmonyMethod ContractedHook(string method)
+        private static HarmonyMethod OptionalLocalizationHook(string method)
         {
             return method == null
                 ? null
